@@ -55,7 +55,6 @@ namespace HttpLib.WebSocketManager
                     string webSocketAddress = string.Format(AdHttpRequestURLManager.getInstence().webSocketWSRequest, _clientAccessProgressUrl);
                     _cln = new WebSocketSharp.WebSocket(webSocketAddress);
                     _cln.OnError += _cln_OnError;
-                    _cln.AddHeaders.Add("Access-Control-Allow-Origin", "*");
                     // Caps how long websocket-sharp waits on its handshake and ping responses.
                     _cln.WaitTime = TimeSpan.FromSeconds(30);
 
@@ -166,7 +165,7 @@ namespace HttpLib.WebSocketManager
             return isSuccess;
         }
         /// <summary>
-        /// Nothing in this class calls this.
+        /// The keep-alive watchdog, started by Start.
         /// </summary>
         private void MonitorConnect()
         {
@@ -300,6 +299,7 @@ namespace HttpLib.WebSocketManager
             if (result)
             {
                 RequestTaskProgress();
+                MonitorConnect();
                 return true;
             }
             return false;

@@ -114,17 +114,17 @@ namespace AdHttpCommLibrary.Communicate
 
         public abstract T Query<T>();
 
-        public abstract string Export(string targetPath, object exportObject);
+        public virtual string Export(string targetPath, object exportObject) { return ""; }
 
-        public abstract string Import(object importObject);
+        public virtual string Import(object importObject) { return ""; }
 
 
 
-        public abstract string Delete(object deleteObject);
+        public virtual string Delete(object deleteObject) { return ""; }
 
-        public abstract bool EraseDevice();
+        public virtual bool EraseDevice() { return false; }
 
-        public abstract void StopQuery();
+        public virtual void StopQuery() { }
 
        
         public void OnTransferProgressEvent(double progress)

@@ -4,7 +4,6 @@ using System.Linq;
 using ToolHelper.Serializa;
 using ToolsHelper.SysLog;
 using AdHttpCommLibrary.Model;
-using ToolsHelper.Utils;
 using CommonModelLibrary.Utility;
 using HttpLib;
 using ToolsHelper.ResultData;

@@ -1,6 +1,5 @@
 using AdHttpCommLibrary.Model;
 using AdHttpCommLibrary.Model.RequestModel;
-using AdHttpCommLibrary.Utility;
 using CommonModelLibrary.Utility;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.IO;
 using System.Linq;
 using ToolHelper.Serializa;
 using ToolsHelper.SysLog;
-using ToolsHelper.Unit;
 using HttpLib;
 using System.Web;
 using ToolsHelper.Tool;

@@ -1,5 +1,4 @@
 using AdHttpCommLibrary.Model;
-using AdHttpCommLibrary.Utility;
 using CommonModelLibrary.Utility;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.IO;
 using System.Linq;
 using ToolHelper.Serializa;
 using ToolsHelper.SysLog;
-using ToolsHelper.Unit;
 using HttpLib;
 using AdHttpCommLibrary.Communicate.Document;
 
