@@ -65,6 +65,7 @@ namespace PhoneApp
             app.MapGet("/adbconnect", () => Json(Address(Guid.NewGuid().ToString("N"))));
             app.Map("/websocket", ServeWebSocket);
             Pairing.Map(app);
+            Data.Map(app, Storage);
 
             Console.WriteLine("PhoneApp {0} on {1}:{2} (WebSocket {3}), storage {4}", DeviceName, Host, HttpPort, WebSocketPort, Storage);
             app.Run();

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
+    [Collection("Phone")]
     public class WifiPairingTests
     {
         [Fact]
