@@ -86,7 +86,7 @@ namespace PhoneApp
                 JsonObject installed = List("apps").FirstOrDefault(a => (string)a["packageName"] == packageName);
                 if (installed != null)
                 {
-                    lock (Lock) { Records["apps"].Remove(installed); }
+                    lock (Lock) { Records["apps"].RemoveAll(a => (string)a["packageName"] == packageName); }
                     File.Delete(Full(Uri.UnescapeDataString((string)installed["downloadUrl"])));
                 }
                 return Program.Json(new JsonObject { ["result"] = installed != null ? "OK" : "NotInstalled" });
@@ -289,7 +289,7 @@ namespace PhoneApp
                 string albumId = r.Headers["albumId"];
                 return await Upload(r, Directory.Exists(Full(albumId ?? "")) && !string.IsNullOrEmpty(albumId) ? albumId : Path.Combine(root, albumId ?? ""));
             });
-            app.MapGet("/" + kind + "/thumbnail/{id}", (string id) => Thumbnail(id));
+            app.MapGet("/" + kind + "/thumbnail/{id}", (string id) => Thumbnail(Uri.UnescapeDataString(id)));
             app.MapGet("/" + kind + "/thumbnail", (string id) => Thumbnail(id));
         }
 
@@ -461,14 +461,15 @@ namespace PhoneApp
         }
 
         /// <summary>
-        /// Files of a type (all types when null) under a folder of the storage, hidden folders left out.
+        /// Files of a type (all types when null) under a folder of the storage, hidden folders left
+        /// out, and ringtones out of the music.
         /// </summary>
         static IEnumerable<string> Files(string folder, string type)
         {
             string root = Full(folder);
             if (!Directory.Exists(root)) return Enumerable.Empty<string>();
             return Directory.EnumerateFiles(root, "*", SearchOption.AllDirectories)
-                .Where(f => !Rel(f).Split('/').Any(p => p.StartsWith(".")))
+                .Where(f => !Rel(f).Split('/').Any(p => p.StartsWith(".")) && (type != "audio" || folder == "Ringtones" || !Rel(f).StartsWith("Ringtones/")))
                 .Where(f => type == null || (Types.ContainsKey(type) && Types[type].Contains(Path.GetExtension(f).TrimStart('.').ToLowerInvariant())))
                 .OrderBy(f => f, StringComparer.Ordinal);
         }
