@@ -73,7 +73,11 @@ namespace UpdateHelper.Tool.Dwonload
                     //缓存区
                     byte[] by = new byte[848576];
                     int getByteSize = 0;
-                    st.ReadTimeout = 10000;
+                    // The .NET Core response stream has no read timeout; its request timeout applies instead.
+                    if (st.CanTimeout)
+                    {
+                        st.ReadTimeout = 10000;
+                    }
                     try
                     {
                         while (true)
