@@ -10,6 +10,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -27,6 +29,7 @@ namespace PhoneApp
         static string Host = "127.0.0.1";
         static int HttpPort = 8099;
         static int WebSocketPort = 8899;
+        static int SocketPort = 55518;
         static string Storage = Path.Combine(Path.GetTempPath(), "phoneapp-storage");
         static string DeviceName = "Pixel Stand-in";
         static string ServiceId = "phoneapp-" + Environment.MachineName;
@@ -40,6 +43,7 @@ namespace PhoneApp
                     case "--host": Host = args[i + 1]; break;
                     case "--http-port": HttpPort = int.Parse(args[i + 1]); break;
                     case "--ws-port": WebSocketPort = int.Parse(args[i + 1]); break;
+                    case "--socket-port": SocketPort = int.Parse(args[i + 1]); break;
                     case "--storage": Storage = args[i + 1]; break;
                     case "--name": DeviceName = args[i + 1]; break;
                     case "--service-id": ServiceId = args[i + 1]; break;
@@ -67,7 +71,8 @@ namespace PhoneApp
             Pairing.Map(app);
             Data.Map(app, Storage);
 
-            Console.WriteLine("PhoneApp {0} on {1}:{2} (WebSocket {3}), storage {4}", DeviceName, Host, HttpPort, WebSocketPort, Storage);
+            ServeSocket();
+            Console.WriteLine("PhoneApp {0} on {1}:{2} (WebSocket {3}, socket {4}), storage {5}", DeviceName, Host, HttpPort, WebSocketPort, SocketPort, Storage);
             app.Run();
         }
 
@@ -95,6 +100,30 @@ namespace PhoneApp
         {
             DriveInfo drive = new DriveInfo(Path.GetFullPath(Storage));
             return new JsonObject { ["path"] = "/storage/emulated/0", ["totalSize"] = drive.TotalSize, ["availableSize"] = drive.AvailableFreeSpace };
+        }
+
+        /// <summary>
+        /// The raw socket service: it answers each connection with what it receives.
+        /// </summary>
+        static void ServeSocket()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Parse(Host), SocketPort);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    TcpClient client = await listener.AcceptTcpClientAsync();
+                    _ = Task.Run(async () =>
+                    {
+                        using (client)
+                        {
+                            try { await client.GetStream().CopyToAsync(client.GetStream()); }
+                            catch (IOException) { }
+                        }
+                    });
+                }
+            });
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace BackEnd.Tests
             Directory.CreateDirectory(Storage);
             string dll = Directory.GetFiles(Path.Combine(RepoRoot, "stubs", "PhoneApp", "bin"), "PhoneApp.dll", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
-            string args = string.Format("--http-port {0} --ws-port {1} --storage '{2}' --name '{3}' --service-id '{4}'", HttpPort, WebSocketPort, Storage, name, serviceId);
+            string args = string.Format("--http-port {0} --ws-port {1} --socket-port {5} --storage '{2}' --name '{3}' --service-id '{4}'", HttpPort, WebSocketPort, Storage, name, serviceId, TestHttpServer.FreePort());
             _process = Process.Start(new ProcessStartInfo("/bin/sh", new[] { "-c", string.Format("exec dotnet '{0}' {1} > '{2}/phoneapp.log' 2>&1 < /dev/null", dll, args, Storage) }));
             for (int i = 0; i < 100 && new HttpReqNetClientExtend().RequestHttpData("http://" + Address + "/device/info", 1000) == "001"; i++)
             {

@@ -393,7 +393,7 @@ namespace AdCommLibrary.MonitorDevice
                 }
                 else
                 {
-                    foreach (SupportDeviceEnum supportDeviceTmp in Enum.GetValues(typeof(SupportDeviceEnum)))
+                    foreach (SupportDeviceEnum supportDeviceTmp in System.Enum.GetValues(typeof(SupportDeviceEnum)))
                     {
                         if (supportDeviceTmp != SupportDeviceEnum.ALL && supportDeviceTmp.ToString() == VPIDstr)
                         {

@@ -182,7 +182,21 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
         /// <returns>socket</returns>
         private Socket GetConnectionFromAreadyConnections(string serialNumber)
         {
-            return null;
+            // A free pooled socket of this device in its current connect mode is handed out and
+            // marked in use; the caller holds syncLock.
+            List<TcpForwardSocket> itemValueList;
+            if (!connections.TryGetValue(serialNumber.ToUpper(), out itemValueList) || itemValueList == null)
+            {
+                return null;
+            }
+            ConnectModeEnum connectMode = connectModeDict.ContainsKey(serialNumber) ? connectModeDict[serialNumber].ConnectModeItem : ConnectModeEnum.Usb;
+            TcpForwardSocket item = itemValueList.FirstOrDefault(t => !t.IsUsing && t.ConnectModeEnum == connectMode && CheckSocketIsAllow(t.socket));
+            if (item == null)
+            {
+                return null;
+            }
+            item.IsUsing = true;
+            return item.socket;
         }
 
         private void UpdateConnections(string serialNumber, Socket socket)
@@ -265,14 +279,12 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                                             //查找
                                             if (currentSocket.ConnectModeEnum == currentConnMode && !currentSocket.IsUsing)
                                             {
+                                                // The socket is read before RemoveAt(j) shifts
+                                                // the next entry into index j.
+                                                needRemoveSocket = itemValueList[j].socket;
                                                 itemValueList.RemoveAt(j);
                                                 removeFlag = true;
                                                 isRemoveItemValue = true;
-                                                // This read happens after RemoveAt(j), so index j
-                                                // already points at the entry that followed the
-                                                // removed one. When j was the last index, the read
-                                                // throws.
-                                                needRemoveSocket = itemValueList[j].socket;
                                                 break;
                                             }
                                         }
@@ -289,11 +301,6 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                                     {
                                         connections.Remove(serialNumberKey);
                                     }
-
-                                    // The list has just been changed, so the loop must stop here.
-                                    // Continuing would read from the shortened list with the old
-                                    // count.
-                                    break;
                                 }
                             }
                             else
@@ -301,15 +308,19 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                                 // A returned socket that is neither expired nor over the cap stays
                                 // pooled and is only marked free.
                                 itemValueList[i].IsUsing = false;
-
-                                // Nothing on this path sets isRemoveItemValue, so this close is
-                                // never reached. Sockets removed in the branches above are not
-                                // closed here.
-                                if (isRemoveItemValue && needRemoveSocket != null)
-                                {
-                                    CloseInternalDisposeSocket(needRemoveSocket, serialNumber);
-                                }
                             }
+
+                            // A socket removed in the branches above is closed, and its port and
+                            // forward released.
+                            if (isRemoveItemValue && needRemoveSocket != null)
+                            {
+                                CloseInternalDisposeSocket(needRemoveSocket, serialNumber);
+                            }
+
+                            // The list may just have been changed, so the loop must stop here.
+                            // Continuing would read from the shortened list with the old
+                            // count.
+                            break;
                         }
                     }
                 }
@@ -482,7 +493,16 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
         /// <returns>是否可以用</returns>
         private bool CheckSocketIsAllow(Socket socket)
         {
-            return false;
+            // Usable while connected and not closed by the phone: a closed socket polls readable
+            // with nothing to read.
+            try
+            {
+                return socket != null && socket.Connected && !(socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>

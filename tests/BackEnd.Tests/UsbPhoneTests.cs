@@ -1,0 +1,145 @@
+using AdCommLibrary.AndroidSocket.MutilConnect;
+using AdCommLibrary.MonitorDevice;
+using AdHttpCommLibrary.Communicate.Contact;
+using AdHttpCommLibrary.Model;
+using CommonModelLibrary.Model;
+using CommonModelLibrary.Utility;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// One USB monitor for Google phones, as a caller registers it, shared by the tests.
+    /// </summary>
+    public sealed class UsbMonitorFixture : IDisposable
+    {
+        public readonly BlockingCollection<string> Events = new BlockingCollection<string>();
+        public readonly ARMonitorDevice Monitor = new ARMonitorDevice(SupportDeviceEnum.GOOGLE);
+
+        public UsbMonitorFixture()
+        {
+            Directory.CreateDirectory(AdbStub.State);
+            Monitor.ARDeviceConnectingEvent += d => Events.Add("connecting:" + d.SerialNumber);
+            Monitor.ARDeviceConnectedEvent += d => { Connected[d.SerialNumber] = d; Events.Add("connected:" + d.SerialNumber + ":" + d.DeviceName); };
+            Monitor.ARDeviceDisconnectEvent += d => Events.Add("disconnected:" + d.SerialNumber);
+            Monitor.ARDeviceConnectErrorEvent += (message, code, level) => Events.Add("error:" + code);
+            Monitor.RegisterDevicesMonitor();
+        }
+
+        public readonly ConcurrentDictionary<string, ARDeviceInfo> Connected = new ConcurrentDictionary<string, ARDeviceInfo>();
+
+        /// <summary>
+        /// Waits for the next event about the phone, skipping other phones' events.
+        /// </summary>
+        public string Next(string serial, int milliseconds = 60000)
+        {
+            string received;
+            while (Events.TryTake(out received, milliseconds))
+            {
+                if (received.Contains(serial) || received.StartsWith("error:"))
+                {
+                    return received;
+                }
+            }
+            return null;
+        }
+
+        public void Dispose()
+        {
+            Monitor.UnRegisterDevicesMonitor();
+        }
+    }
+
+    public class UsbPhoneTests : IClassFixture<UsbMonitorFixture>
+    {
+        private readonly UsbMonitorFixture _usb;
+
+        public UsbPhoneTests(UsbMonitorFixture usb)
+        {
+            _usb = usb;
+        }
+
+        [Fact]
+        public void PluggedPhoneIsInstalledConnectedServesClientsAndSocketsThenUnplugs()
+        {
+            AdbStub.Plug("USB0001");
+            try
+            {
+                Assert.Equal("connecting:USB0001", _usb.Next("USB0001"));
+                Assert.Equal("connected:USB0001:USB Phone", _usb.Next("USB0001"));
+                Assert.Equal("3", File.ReadAllText(AdbStub.DevicePath("USB0001", "app")).Trim());
+                ARDeviceInfo device = _usb.Connected["USB0001"];
+                Assert.Equal(DeviceConnectEnum.USB, device.ConnectType);
+                Assert.Same(device, DeviceManager.getInstence().FindDevice("USB0001"));
+
+                HttpContact contacts = new HttpContact(device.IPAddressPort);
+                contacts.Import(new List<HttpContactModel>() { new HttpContactModel() { displayname = new HttpStringValues() { value = "Ann" } }, new HttpContactModel() { displayname = new HttpStringValues() { value = "Bob" } } });
+                Assert.Equal(new[] { "Ann", "Bob" }, contacts.Query<List<HttpContactModel>>().Select(c => c.displayname.value));
+
+                // The socket pool: a socket handed back is handed out again; past four in use,
+                // one handed back is closed and its forward removed.
+                SocketFactory sockets = SocketFactory.getInstence();
+                Socket first = sockets.GetSocket("USB0001");
+                first.Send(Encoding.ASCII.GetBytes("ping"));
+                byte[] echo = new byte[4];
+                Assert.Equal(4, first.Receive(echo));
+                sockets.CloseDisposeSocket(first, "USB0001");
+                Assert.Same(first, sockets.GetSocket("USB0001"));
+                List<Socket> more = Enumerable.Range(0, 4).Select(i => sockets.GetSocket("USB0001")).ToList();
+                Assert.Equal(5, more.Append(first).Distinct().Count());
+                int port = ((System.Net.IPEndPoint)more[3].RemoteEndPoint).Port;
+                Assert.True(File.Exists(AdbStub.DevicePath("USB0001", "forwards", port.ToString())));
+                sockets.CloseDisposeSocket(more[3], "USB0001");
+                Assert.False(File.Exists(AdbStub.DevicePath("USB0001", "forwards", port.ToString())));
+                Assert.Throws<ObjectDisposedException>(() => more[3].Send(new byte[1]));
+            }
+            finally
+            {
+                AdbStub.Unplug("USB0001");
+            }
+            Assert.Equal("disconnected:USB0001", _usb.Next("USB0001"));
+            Assert.Null(DeviceManager.getInstence().FindDevice("USB0001"));
+        }
+
+        [Fact]
+        public void PhoneOfAnotherMakerIsMismatched()
+        {
+            AdbStub.Plug("USB0002", "04e8", "6860");
+            try
+            {
+                Assert.Equal("connecting:USB0002", _usb.Next("USB0002"));
+                Assert.Equal("error:MISMATCHED", _usb.Next("USB0002"));
+                Assert.False(File.Exists(AdbStub.DevicePath("USB0002", "app")));
+            }
+            finally
+            {
+                AdbStub.Unplug("USB0002");
+            }
+        }
+
+        [Fact]
+        public void OlderInstalledAppIsUpdated()
+        {
+            Directory.CreateDirectory(AdbStub.DevicePath("USB0003"));
+            File.WriteAllText(AdbStub.DevicePath("USB0003", "app"), "1");
+            AdbStub.Plug("USB0003");
+            try
+            {
+                Assert.Equal("connecting:USB0003", _usb.Next("USB0003"));
+                Assert.Equal("connected:USB0003:USB Phone", _usb.Next("USB0003"));
+                Assert.Equal("3", File.ReadAllText(AdbStub.DevicePath("USB0003", "app")).Trim());
+            }
+            finally
+            {
+                AdbStub.Unplug("USB0003");
+            }
+        }
+    }
+}
