@@ -31,7 +31,7 @@ namespace AdCommLibrary.ToolsHelper.MediaInfo
         [DllImport(Library)]
         private static extern void MediaInfoA_Close(IntPtr handle);
         [DllImport(Library)]
-        private static extern IntPtr MediaInfoA_Get(IntPtr handle, IntPtr streamKind, IntPtr streamNumber, [MarshalAs(UnmanagedType.LPUTF8Str)] string parameter, IntPtr infoKind, IntPtr searchKind);
+        private static extern IntPtr MediaInfoA_Get(IntPtr handle, int streamKind, IntPtr streamNumber, [MarshalAs(UnmanagedType.LPUTF8Str)] string parameter, int infoKind, int searchKind);
         [DllImport(Library)]
         private static extern IntPtr MediaInfoA_Option(IntPtr handle, [MarshalAs(UnmanagedType.LPUTF8Str)] string option, [MarshalAs(UnmanagedType.LPUTF8Str)] string value);
 
@@ -68,7 +68,7 @@ namespace AdCommLibrary.ToolsHelper.MediaInfo
         public string Get(StreamKind streamKind, int streamNumber, string parameter)
         {
             // infoKind 1 is the field's text, searchKind 0 looks the field up by name.
-            return Marshal.PtrToStringUTF8(MediaInfoA_Get(_handle, (IntPtr)streamKind, (IntPtr)streamNumber, parameter, (IntPtr)1, IntPtr.Zero));
+            return Marshal.PtrToStringUTF8(MediaInfoA_Get(_handle, (int)streamKind, (IntPtr)streamNumber, parameter, 1, 0));
         }
     }
 }
