@@ -41,9 +41,9 @@ namespace PhoneApp
             Records["apps"] = new List<JsonObject>();
             Records["calendars"] = new List<JsonObject> { new JsonObject { ["id"] = "1", ["accountName"] = "Phone", ["displayName"] = "Calendar" } };
 
-            MapRecords(app, "contacts", "insert", "update", "delete", "delContact", "id");
-            MapRecords(app, "calllogs", "insert", null, "delete", "delCalllog", "id");
-            MapRecords(app, "calendars", "insertEvent", "updateEvent", "deleteEvent", "delCalendar", "id", "events");
+            MapRecords(app, "contacts", "insert", "update", "delete", "delContact");
+            MapRecords(app, "calllogs", "insert", null, "delete", "delCalllog");
+            MapRecords(app, "calendars", "insertEvent", "updateEvent", "deleteEvent", "delCalendar", "events");
             app.MapPost("/calendars/getList", async (HttpRequest r) => Page(List("calendars"), await Body(r)));
             app.MapPost("/calendars/events", async (HttpRequest r) =>
             {
@@ -154,7 +154,7 @@ namespace PhoneApp
         /// <summary>
         /// Insert, update, delete, list and erase of one kind of record kept in memory.
         /// </summary>
-        static void MapRecords(WebApplication app, string kind, string insert, string update, string delete, string deleteList, string idName, string store = null)
+        static void MapRecords(WebApplication app, string kind, string insert, string update, string delete, string deleteList, string store = null)
         {
             store = store ?? kind;
             Records[store] = new List<JsonObject>();
@@ -167,8 +167,8 @@ namespace PhoneApp
                 JsonObject record = Record(kind, (JsonObject)await Body(r));
                 lock (Lock)
                 {
-                    record[idName] = (NextId++).ToString();
-                    if (kind == "contacts") record["rowContactId"] = record[idName].ToString();
+                    record["id"] = (NextId++).ToString();
+                    if (kind == "contacts") record["rowContactId"] = record["id"].ToString();
                     Records[store].Add(record);
                 }
                 return Program.Json(record.DeepClone());
@@ -180,7 +180,7 @@ namespace PhoneApp
                     JsonObject record = Record(kind, (JsonObject)await Body(r));
                     lock (Lock)
                     {
-                        int index = Records[store].FindIndex(e => (string)e[idName] == (string)record[idName]);
+                        int index = Records[store].FindIndex(e => (string)e["id"] == (string)record["id"]);
                         if (index < 0) return Results.NotFound();
                         Records[store][index] = record;
                     }
@@ -195,7 +195,7 @@ namespace PhoneApp
                 {
                     foreach (string id in ids)
                     {
-                        if (Records[store].RemoveAll(e => (string)e[kind == "contacts" ? "rowContactId" : idName] == id) > 0) deleted.Add(id);
+                        if (Records[store].RemoveAll(e => (string)e[kind == "contacts" ? "rowContactId" : "id"] == id) > 0) deleted.Add(id);
                     }
                 }
                 return Program.Json(new JsonArray(deleted.Select(d => (JsonNode)d).ToArray()));
