@@ -141,5 +141,30 @@ namespace BackEnd.Tests
                 AdbStub.Unplug("USB0003");
             }
         }
+
+        [Fact]
+        public void ScreenIsWokenAndARebootingPhoneIsWaitedFor()
+        {
+            AdbStub.Plug("USB0004");
+            try
+            {
+                Assert.Equal("connecting:USB0004", _usb.Next("USB0004"));
+                Assert.Equal("connected:USB0004:USB Phone", _usb.Next("USB0004"));
+                _usb.Monitor.WakeupDeviceScreen("USB0004");
+                Assert.Equal("224", File.ReadAllText(AdbStub.DevicePath("USB0004", "keyevents")).Trim());
+
+                _usb.Monitor.SetWaitSerialNumber("USB0004", true);
+                AdbStub.Unplug("USB0004");
+                Assert.Null(_usb.Next("USB0004", 3000));
+                AdbStub.Plug("USB0004");
+                Assert.Null(_usb.Next("USB0004", 2000));
+                _usb.Monitor.CleanRootDevice();
+            }
+            finally
+            {
+                AdbStub.Unplug("USB0004");
+            }
+            Assert.Equal("disconnected:USB0004", _usb.Next("USB0004"));
+        }
     }
 }
