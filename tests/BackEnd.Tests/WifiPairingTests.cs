@@ -20,6 +20,7 @@ namespace BackEnd.Tests
                 ARMonitorHttpWifiDevice.ARConnectedWifiHandler connected = d => events.Add("connected:" + d.DeviceName);
                 ARMonitorHttpWifiDevice.ARDisconnectWifiHandler disconnected = d => events.Add("disconnected:" + (d == null ? null : d.ServiceId));
                 ARMonitorHttpWifiDevice.ARWifiQRInvalidHandler invalid = i => events.Add("invalid:" + i);
+                ARMonitorHttpWifiDevice.ARConnectErrorWifiHandler error = (d, code) => events.Add("error:" + (d == null ? null : d.ServiceId) + ":" + code);
                 monitor.ARConnectedWifiEvent += connected;
                 monitor.ARDisconnectWifiEvent += disconnected;
                 try
@@ -41,7 +42,31 @@ namespace BackEnd.Tests
                     Assert.Equal("disconnected:wifi-pairing-test", received);
                     Assert.Null(DeviceManager.getInstence().FindDeviceByServiceId("wifi-pairing-test"));
 
+                    // A paired phone whose app dies: error, then disconnected.
+                    PhoneAppProcess doomed = new PhoneAppProcess("Doomed Phone", "wifi-error-test");
+                    try
+                    {
+                        AdHttpRequestURLManager.getInstence().requestWIFIURL = doomed.PairingUrl;
+                        monitor.ClearQrCoder();
+                        Assert.NotEmpty(monitor.RequestQuickMarkData());
+                        doomed.ScanShownCode();
+                        Assert.True(events.TryTake(out received, 30000));
+                        Assert.Equal("connected:Doomed Phone", received);
+                        monitor.ARConnectErrorWifiEvent += error;
+                    }
+                    finally
+                    {
+                        doomed.Dispose();
+                    }
+                    Assert.True(events.TryTake(out received, 20000));
+                    Assert.Equal("error:wifi-error-test:-1", received);
+                    while (events.TryTake(out received, 20000) && received != "disconnected:wifi-error-test") { }
+                    Assert.Equal("disconnected:wifi-error-test", received);
+                    monitor.ARConnectErrorWifiEvent -= error;
+                    while (events.TryTake(out received, 1000)) { }
+
                     // A code shown and then replaced before any phone scanned it.
+                    AdHttpRequestURLManager.getInstence().requestWIFIURL = phone.PairingUrl;
                     monitor.ClearQrCoder();
                     Assert.NotEmpty(monitor.RequestQuickMarkData());
                     monitor.ARWifiQRInvalidEvent += invalid;
@@ -55,6 +80,7 @@ namespace BackEnd.Tests
                     monitor.ARConnectedWifiEvent -= connected;
                     monitor.ARDisconnectWifiEvent -= disconnected;
                     monitor.ARWifiQRInvalidEvent -= invalid;
+                    monitor.ARConnectErrorWifiEvent -= error;
                 }
             }
         }

@@ -544,7 +544,7 @@ namespace AdHttpCommLibrary.MonitorDevice
                             break;
                         case AdWifiConnStatusCode.ConnectError:
                             if (ARConnectErrorWifiEvent != null)
-                                ARConnectErrorWifiEvent(deviceInfo, -1);
+                                ARConnectErrorWifiEvent(queueStack.DeviceInfo, -1);
                             
                             ARDeviceInfo errDeviceInfo = DeviceManager.getInstence().FindDeviceByServiceId(queueStack.DeviceInfo.ServiceId);
                             if (errDeviceInfo != null)
