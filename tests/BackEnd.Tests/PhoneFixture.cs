@@ -21,10 +21,18 @@ namespace BackEnd.Tests
             ManualResetEventSlim connected = new ManualResetEventSlim();
             ARMonitorHttpWifiDevice.ARConnectedWifiHandler handler = d => { if (d.ServiceId == "data-phone") { Device = d; connected.Set(); } };
             ARMonitorHttpWifiDevice.getInstence().ARConnectedWifiEvent += handler;
+            // A fresh code of this phone's pairing server; a poll of an earlier code may hold the
+            // monitor for up to a minute before this one's starts.
+            ARMonitorHttpWifiDevice.getInstence().ClearQrCoder();
             ARMonitorHttpWifiDevice.getInstence().RequestQuickMarkData();
             Phone.ScanShownCode();
-            connected.Wait(30000);
+            bool isPaired = connected.Wait(90000);
             ARMonitorHttpWifiDevice.getInstence().ARConnectedWifiEvent -= handler;
+            if (!isPaired)
+            {
+                Phone.Dispose();
+                throw new TimeoutException("The data phone did not pair over Wi-Fi");
+            }
             Work = Path.Combine(Path.GetTempPath(), "backend-work-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Work);
         }
