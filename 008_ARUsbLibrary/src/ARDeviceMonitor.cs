@@ -44,15 +44,16 @@ namespace ARUsbLibrary
 
         public static string UsbSysfsRoot { get; set; } = Environment.GetEnvironmentVariable("USB_SYSFS_ROOT") ?? "/sys/bus/usb/devices";
 
-        private readonly string _supportDevice;
         private readonly Dictionary<string, string> _states = new Dictionary<string, string>();
         private readonly Dictionary<string, UsbDeviceInfo> _devices = new Dictionary<string, UsbDeviceInfo>();
         private readonly Dictionary<string, DateTime> _goneSince = new Dictionary<string, DateTime>();
         private bool _isAdbFailing;
 
+        /// <summary>
+        /// Every phone is reported whatever the supported maker is; ARMonitorDevice filters them.
+        /// </summary>
         public ARDeviceMonitor(string supportDevice)
         {
-            _supportDevice = supportDevice;
         }
 
         /// <summary>

@@ -79,7 +79,11 @@ namespace PhoneApp
             app.MapMethods("/messages/eraseDevice", new[] { "DELETE", "POST" }, () => Erase("messages"));
 
             app.MapPost("/applications/getList", async (HttpRequest r) => Page(List("apps"), await Body(r)));
-            app.MapPost("/applications/postUploadFile", async (HttpRequest r) => await Upload(r, ".apps"));
+            app.MapPost("/applications/postUploadFile", async (HttpRequest r) =>
+            {
+                string path = await Save(r, ".apps");
+                return path == null ? Results.BadRequest() : Install(path);
+            });
             app.MapPost("/applications/uninstall", async (HttpRequest r) =>
             {
                 string packageName = (string)(await Body(r))["packageName"];
@@ -367,27 +371,40 @@ namespace PhoneApp
 
         /// <summary>
         /// Saves the request body under the folder as the fileName header (URL-encoded) says, and
-        /// answers with the saved file; an APK is installed.
+        /// answers with the saved file.
         /// </summary>
         static async Task<IResult> Upload(HttpRequest request, string folder)
         {
+            string path = await Save(request, folder);
+            return path == null ? Results.BadRequest() : Program.Json(Document(path));
+        }
+
+        static async Task<string> Save(HttpRequest request, string folder)
+        {
             string name = Path.GetFileName(Uri.UnescapeDataString(((string)request.Headers["fileName"] ?? "").Replace('+', ' ')));
-            if (string.IsNullOrEmpty(name)) return Results.BadRequest();
+            if (string.IsNullOrEmpty(name)) return null;
             string path = Path.Combine(Full(folder), name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (FileStream file = File.Create(path))
             {
                 await request.Body.CopyToAsync(file);
             }
-            if (folder != ".apps") return Program.Json(Document(path));
-            string appName = Path.GetFileNameWithoutExtension(name);
+            return path;
+        }
+
+        /// <summary>
+        /// Installs an uploaded APK, replacing an app of the same package, and answers with the app.
+        /// </summary>
+        static IResult Install(string path)
+        {
+            string appName = Path.GetFileNameWithoutExtension(path);
             JsonObject app = new JsonObject
             {
                 ["flage"] = 0,
                 ["name"] = appName,
                 ["packageName"] = "com.standin." + new string(appName.ToLowerInvariant().Where(char.IsLetterOrDigit).ToArray()),
                 ["size"] = new FileInfo(path).Length,
-                ["url"] = "/data/app/" + name,
+                ["url"] = "/data/app/" + Path.GetFileName(path),
                 ["versionCod"] = 1,
                 ["versionName"] = "1.0",
                 ["downloadUrl"] = Uri.EscapeDataString(Rel(path)),
@@ -427,7 +444,6 @@ namespace PhoneApp
         {
             lock (Lock)
             {
-                if (!Records.ContainsKey(store)) Records[store] = new List<JsonObject>();
                 return Records[store].Select(r => (JsonObject)r.DeepClone()).ToList();
             }
         }
