@@ -83,6 +83,32 @@ namespace BackEnd.Tests
                 contacts.Import(new List<HttpContactModel>() { new HttpContactModel() { displayname = new HttpStringValues() { value = "Ann" } }, new HttpContactModel() { displayname = new HttpStringValues() { value = "Bob" } } });
                 Assert.Equal(new[] { "Ann", "Bob" }, contacts.Query<List<HttpContactModel>>().Select(c => c.displayname.value));
 
+                // A second phone plugged in at the same time has its own app and data; unplugging
+                // it leaves the first connected and usable.
+                Directory.CreateDirectory(AdbStub.DevicePath("USB0005"));
+                File.WriteAllText(AdbStub.DevicePath("USB0005", "model"), "Second Phone");
+                AdbStub.Plug("USB0005");
+                try
+                {
+                    Assert.Equal("connecting:USB0005", _usb.Next("USB0005"));
+                    Assert.Equal("connected:USB0005:Second Phone", _usb.Next("USB0005"));
+                    ARDeviceInfo second = _usb.Connected["USB0005"];
+                    Assert.Equal("USB0005", second.ServiceId);
+                    Assert.NotEqual(device.IPAddressPort, second.IPAddressPort);
+                    HttpContact secondContacts = new HttpContact(second.IPAddressPort);
+                    Assert.Empty(secondContacts.Query<List<HttpContactModel>>());
+                    secondContacts.Import(new List<HttpContactModel>() { new HttpContactModel() { displayname = new HttpStringValues() { value = "Cy" } } });
+                    Assert.Equal(new[] { "Cy" }, secondContacts.Query<List<HttpContactModel>>().Select(c => c.displayname.value));
+                }
+                finally
+                {
+                    AdbStub.Unplug("USB0005");
+                }
+                Assert.Equal("disconnected:USB0005", _usb.Next("USB0005"));
+                Assert.Null(DeviceManager.getInstence().FindDevice("USB0005"));
+                Assert.Same(device, DeviceManager.getInstence().FindDevice("USB0001"));
+                Assert.Equal(new[] { "Ann", "Bob" }, contacts.Query<List<HttpContactModel>>().Select(c => c.displayname.value));
+
                 // The socket pool: a socket handed back is handed out again; past four in use,
                 // one handed back is closed and its forward removed.
                 SocketFactory sockets = SocketFactory.getInstence();
