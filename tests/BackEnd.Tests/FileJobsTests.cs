@@ -36,11 +36,11 @@ namespace BackEnd.Tests
         public void AppsInstallListExportIconUninstall()
         {
             HttpApp apps = new HttpApp(_phone.Device.IPAddressPort);
-            apps.Import(new List<string>() { _phone.LocalFile("Notes.apk", "notes-apk") });
+            apps.Import(new List<string>() { _phone.LocalFile("Notes é.apk", "notes-apk") });
             apps.InstallApk(_phone.LocalFile("Maps.apk", "maps-apk"));
 
             List<HttpAppModel> installed = apps.Query<List<HttpAppModel>>();
-            Assert.Equal(new[] { "Notes", "Maps" }, installed.Select(a => a.appname));
+            Assert.Equal(new[] { "Notes é", "Maps" }, installed.Select(a => a.appname));
             Assert.NotEmpty(apps.GetThumbnailData(installed[0]));
             apps.Export(Export("apps"), installed);
             Assert.Equal("maps-apk", File.ReadAllText(Path.Combine(Export("apps"), "Maps.apk")));
@@ -108,8 +108,11 @@ namespace BackEnd.Tests
 
             List<HttpRingtoneModel> listed = ringtones.Query<List<HttpRingtoneModel>>();
             Assert.Equal(new[] { "Bell.ogg", "Chime.mp3" }, listed.Select(r => r.displayName));
+            List<double> progress = new List<double>();
+            ringtones.TransferProgressEvent += progress.Add;
             ringtones.Export(Export("ringtones"), listed);
             Assert.Equal("chime", File.ReadAllText(Path.Combine(Export("ringtones"), "Chime.mp3")));
+            Assert.Equal(100.0, progress[progress.Count - 1]);
         }
 
         [Fact]

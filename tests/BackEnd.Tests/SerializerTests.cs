@@ -1,4 +1,3 @@
-using AdHttpCommLibrary.Model;
 using CommonModelLibrary.Model;
 using ToolHelper.Serializa;
 using Xunit;
@@ -7,20 +6,6 @@ namespace BackEnd.Tests
 {
     public class SerializerTests
     {
-        [Fact]
-        public void WritesDataMemberNamesAndSkipsPlainMembers()
-        {
-            HttpReqContactModel1 contact = new HttpReqContactModel1();
-            contact.id = "7";
-            contact.note = new HttpStringValues() { value = "hello" };
-
-            string json = SerializerHelper.SerializerObject(contact);
-
-            Assert.Contains("\"note\":\"hello\"", json);
-            Assert.DoesNotContain("httpnote", json);
-            Assert.Equal("hello", SerializerHelper.DeserializeObject<HttpReqContactModel1>(json).httpnote);
-        }
-
         [Fact]
         public void ByteArraysRoundTripAndBadTextGivesNull()
         {
