@@ -139,8 +139,8 @@ namespace UpdateHelper
             {
                 Directory.CreateDirectory(logFolderPath);
             }
-            logFolderPath = Path.Combine(logFolderPath, "log-"+DateTime.Now.ToString("yyyyddmmHHmmss") + ".txt");
-            using (StreamWriter writer = new StreamWriter(logFolderPath, true))
+            string logFilePath = Path.Combine(logFolderPath, "log-"+DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt");
+            using (StreamWriter writer = new StreamWriter(logFilePath, true))
             {
                 writer.WriteLine(log);
             }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -16,6 +18,7 @@ namespace BackEnd.Tests
         private readonly string _work = Path.Combine(Path.GetTempPath(), "backend-update-" + Guid.NewGuid().ToString("N"));
         private readonly string _appFolder;
         private readonly string _logFolder;
+        private readonly List<Process> _running = new List<Process>();
 
         public UpdateHelperTests()
         {
@@ -27,9 +30,9 @@ namespace BackEnd.Tests
 
         /// <summary>
         /// A 7z package holding UpdTestApp.exe (a script that leaves a mark when started) and a
-        /// folder with two files.
+        /// folder with two files; switches go to 7z's add command.
         /// </summary>
-        private byte[] Package()
+        private byte[] Package(params string[] switches)
         {
             string source = Path.Combine(_work, "package");
             Directory.CreateDirectory(Path.Combine(source, "data"));
@@ -39,7 +42,7 @@ namespace BackEnd.Tests
             File.WriteAllText(app, "#!/bin/sh\ntouch \"$(dirname \"$0\")/started\"\n");
             File.SetUnixFileMode(app, (UnixFileMode)0x1ED);
             string package = Path.Combine(_work, "update.7z");
-            Process.Start(new ProcessStartInfo("7z", new[] { "a", package, "./*" }) { WorkingDirectory = source, RedirectStandardOutput = true }).WaitForExit();
+            Process.Start(new ProcessStartInfo("7z", new[] { "a", package, "./*" }.Concat(switches)) { WorkingDirectory = source, RedirectStandardOutput = true }).WaitForExit();
             return File.ReadAllBytes(package);
         }
 
@@ -66,10 +69,26 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>
+        /// Starts a copy of sleep under the given process name.
+        /// </summary>
+        private Process Running(string name)
+        {
+            string program = Path.Combine(_work, name);
+            if (!File.Exists(program))
+            {
+                File.Copy("/bin/sleep", program);
+            }
+            _running.Add(Process.Start(program, "60"));
+            return _running[_running.Count - 1];
+        }
+
         [Fact]
         public void UpdatesTheAppFolderAndRestartsTheApp()
         {
             byte[] package = Package();
+            // Both running instances of the package's program end; one whose name only contains it goes on.
+            Process[] running = { Running("UpdTestApp"), Running("UpdTestApp"), Running("UpdTestApp2") };
             using (TestHttpServer server = new TestHttpServer(c => { c.Response.ContentLength64 = package.Length; c.Response.OutputStream.Write(package, 0, package.Length); }))
             {
                 string output = Run("http://" + server.Address + "/update.7z", "true");
@@ -78,6 +97,8 @@ namespace BackEnd.Tests
                 Assert.Contains("DwonloadComplete:True", output);
                 Assert.Contains("InstallStart:", output);
             }
+            Assert.True(running[0].HasExited && running[1].HasExited);
+            Assert.False(running[2].HasExited);
             Assert.Equal("first", File.ReadAllText(Path.Combine(_appFolder, "data", "one.txt")));
             Assert.Equal("second", File.ReadAllText(Path.Combine(_appFolder, "data", "two.txt")));
             Assert.Equal("old", File.ReadAllText(Path.Combine(_appFolder, "old.txt")));
@@ -88,6 +109,25 @@ namespace BackEnd.Tests
             }
             Assert.True(File.Exists(Path.Combine(_appFolder, "started")));
             Assert.Contains("Dwonload Complete: True", File.ReadAllText(Directory.GetFiles(_logFolder).Single()));
+        }
+
+        [Fact]
+        public void CorruptOrEmptyPackageIsReportedAsFailed()
+        {
+            // Stored apart, so 7z unpacks the first file before the second fails its CRC check.
+            byte[] corrupt = Package("-mx=0", "-ms=off");
+            corrupt[Encoding.ASCII.GetString(corrupt).IndexOf("second")] = (byte)'S';
+            Process.Start(new ProcessStartInfo("7z", new[] { "d", Path.Combine(_work, "update.7z"), "*", "-r" }) { RedirectStandardOutput = true }).WaitForExit();
+            byte[] empty = File.ReadAllBytes(Path.Combine(_work, "update.7z"));
+            foreach (byte[] package in new[] { corrupt, empty })
+            {
+                using (TestHttpServer server = new TestHttpServer(c => { c.Response.ContentLength64 = package.Length; c.Response.OutputStream.Write(package, 0, package.Length); }))
+                {
+                    Assert.Contains("DwonloadComplete:True", Run("http://" + server.Address + "/update.7z", "true"));
+                }
+                Assert.NotEqual("000", File.ReadAllText(Path.Combine(_appFolder, "setup.ini")).Trim());
+                Assert.Equal(new[] { "old.txt", "setup.ini" }, Directory.GetFileSystemEntries(_appFolder).Select(Path.GetFileName).OrderBy(n => n));
+            }
         }
 
         [Fact]
@@ -113,6 +153,7 @@ namespace BackEnd.Tests
 
         public void Dispose()
         {
+            _running.ForEach(p => p.Kill());
             Directory.Delete(_work, true);
         }
     }

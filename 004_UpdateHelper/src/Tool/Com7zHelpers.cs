@@ -75,6 +75,7 @@ namespace UpdateHelper.Tool
                     if (File.Exists(filePath))
                     {
                         KillProcess();
+                        int entryCount = Directory.GetFileSystemEntries(tagDirPath).Length;
                         string arguments = string.Format(" x \"{0}\" -o\"{1}\" -r", filePath, tagDirPath);
                         if (!RunProcess(arguments, ref builder))
                         {
@@ -84,7 +85,7 @@ namespace UpdateHelper.Tool
                         Thread.Sleep(500);
 
                         var targetDir = new DirectoryInfo(tagDirPath);
-                        if (targetDir.GetFiles().Length+targetDir.GetDirectories().Length==0)
+                        if (targetDir.GetFiles().Length+targetDir.GetDirectories().Length==entryCount)
                         {
                             builder.Append("DeCompress File Failed.");
                             builder.AppendLine();
@@ -140,9 +141,16 @@ namespace UpdateHelper.Tool
             psi.CreateNoWindow = true;
             try
             {
-                Process p = Process.Start(psi);
-                p.WaitForExit();
-                result = true;
+                using (Process p = Process.Start(psi))
+                {
+                    p.WaitForExit();
+                    result = p.ExitCode == 0;
+                    if (!result)
+                    {
+                        builder.Append("7z exit code: " + p.ExitCode);
+                        builder.Append("\r\n");
+                    }
+                }
             }
             catch (Exception ee)
             {
@@ -160,7 +168,7 @@ namespace UpdateHelper.Tool
         {
             try
             {
-                Process[] processes = Process.GetProcessesByName("7z.exe");
+                Process[] processes = Process.GetProcessesByName("7z");
                 if (processes != null && processes.Count() > 0)
                 {
                     foreach (Process p in processes)

@@ -168,8 +168,7 @@ namespace UpdateHelper.Tool
                     {
                         if (file.EndsWith(".exe"))
                         {
-                            int lastIndex = file.LastIndexOf("\\");
-                            name = file.Substring(lastIndex + 1, file.LastIndexOf(".") - lastIndex - 1);
+                            name = Path.GetFileNameWithoutExtension(file);
                             System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
                             foreach (System.Diagnostics.Process item in processes)
                             {
@@ -177,11 +176,9 @@ namespace UpdateHelper.Tool
                                 {
                                     continue;
                                 }
-                                if (item.ProcessName.ToLower().Contains(name.ToLower()))
+                                if (item.ProcessName.ToLower() == name.ToLower())
                                 {
                                     item.Kill();
-
-                                    break;
                                 }
                             }
                         }

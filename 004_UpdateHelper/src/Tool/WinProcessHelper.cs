@@ -117,8 +117,9 @@ namespace UpdateHelper.Tool
             bool? result = false;
             int parentid = processid;
             string query = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", parentid);
-            ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2", query);
-            var results = search.Get().GetEnumerator();
+            using ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2", query);
+            using ManagementObjectCollection collection = search.Get();
+            var results = collection.GetEnumerator();
             if (!results.MoveNext()) throw new Exception("Huh?");
             var queryObj = results.Current;
             uint parentPID = (uint)queryObj["ParentProcessId"];

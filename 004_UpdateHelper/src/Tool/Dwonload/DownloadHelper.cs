@@ -73,6 +73,7 @@ namespace UpdateHelper.Tool.Dwonload
                     //缓存区
                     byte[] by = new byte[848576];
                     int getByteSize = 0;
+                    int failedReads = 0;
                     // The .NET Core response stream has no read timeout; its request timeout applies instead.
                     if (st.CanTimeout)
                     {
@@ -103,7 +104,7 @@ namespace UpdateHelper.Tool.Dwonload
                                     response.Close();
                                 }
 
-                                st = this.tryGetResponseStream(url, response, Convert.ToInt32(transferedByte), Convert.ToInt32(totalByte));
+                                st = ++failedReads > 3 ? null : this.tryGetResponseStream(url, response, transferedByte, totalByte);
                                 if (st != null)
                                 {
                                     continue;
@@ -115,6 +116,7 @@ namespace UpdateHelper.Tool.Dwonload
                             {
                                 break;
                             }
+                            failedReads = 0;
                             transferedByte += getByteSize;
                             this.DownloadProgress?.Invoke(Math.Round((Convert.ToDouble(transferedByte) / Convert.ToDouble(totalByte)) * 100, 2));
                             so.Write(by, 0, getByteSize);//写文件
@@ -177,7 +179,9 @@ namespace UpdateHelper.Tool.Dwonload
                     request = (HttpWebRequest)WebRequest.Create(url);
 
                     request.Timeout = requestTimes == 0 ? 20000 : 40000 * (requestTimes);
-                    response = (HttpWebResponse)request.GetResponse();
+                    HttpWebResponse next = (HttpWebResponse)request.GetResponse();
+                    response?.Close();
+                    response = next;
 
                     this.totalByte = response.ContentLength;
                 }
@@ -241,7 +245,7 @@ namespace UpdateHelper.Tool.Dwonload
             return null;
         }
 
-        private Stream tryGetResponseStream(string url, HttpWebResponse currResponse, int fromRange, int toRange)
+        private Stream tryGetResponseStream(string url, HttpWebResponse currResponse, long fromRange, long toRange)
         {
             Stream result = null;
             HttpWebRequest request = null;
