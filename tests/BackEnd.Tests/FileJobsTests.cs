@@ -10,6 +10,7 @@ using HttpLib;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -48,6 +49,14 @@ namespace BackEnd.Tests
             Assert.Equal("1", apps.Delete(new List<string>() { installed[0].pname }));
             Assert.Equal("Maps", Assert.Single(apps.Query<List<HttpAppModel>>()).appname);
             Assert.Equal("-1", apps.Delete(new List<string>()));
+
+            // A phone that uninstalls the first package and then fails: only the first counts.
+            int replies = 0;
+            byte[] ok = Encoding.UTF8.GetBytes("{\"result\":\"OK\"}");
+            using (TestHttpServer failing = new TestHttpServer(c => { if (replies++ == 0) c.Response.OutputStream.Write(ok, 0, ok.Length); else c.Response.StatusCode = 500; }))
+            {
+                Assert.Equal("1", new HttpApp(failing.Address).Delete(new List<string>() { "first", "second" }));
+            }
         }
 
         [Fact]

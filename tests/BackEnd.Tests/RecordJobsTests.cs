@@ -3,9 +3,12 @@ using AdHttpCommLibrary.Communicate.Calllog;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Communicate.SMS;
 using AdHttpCommLibrary.Model;
+using CommonModelLibrary.Model;
+using CommonModelLibrary.Utility;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ToolsHelper.ResultData;
 using Xunit;
 
@@ -101,6 +104,11 @@ namespace BackEnd.Tests
             Assert.Equal("Main St", left.location);
             Assert.True(calendar.EraseDevice());
             Assert.Empty(calendar.Query<List<HttpCalendarDataModel>>()[0].calendarEventList);
+
+            // Events past the first thousand of a calendar are paged in.
+            calendar.Import(Enumerable.Range(0, 1001).Select(i => new HttpCalendarEventModel() { calendarId = calendarId, title = "Day " + i }).ToList());
+            Assert.Equal("Day 1000", calendar.Query<List<HttpCalendarDataModel>>()[0].calendarEventList.Last().title);
+            Assert.True(calendar.EraseDevice());
         }
 
         private static HttpThreadsEntity Thread(string name, params string[] bodies)
@@ -138,6 +146,18 @@ namespace BackEnd.Tests
             sms.Delete(new Dictionary<string, int>() { { threads[0].id + ":THREAD", 2 }, { threads[1].smsList[0]._id + ":SMS", 1 }, { "999999:SMS", 1 } });
             Assert.Equal(3, deleted);
             Assert.Empty(sms.Query<List<HttpThreadsEntity>>());
+
+            // A phone that rejects the first thread and takes the second, which has no messages.
+            int replies = 0;
+            using (TestHttpServer rejecting = new TestHttpServer(c => { byte[] b = Encoding.UTF8.GetBytes(replies++ == 0 ? "{\"result\":false}" : "{\"result\":true}"); c.Response.OutputStream.Write(b, 0, b.Length); }))
+            {
+                ARDeviceInfo device = new ARDeviceInfo() { SerialNumber = "rejecting", ServiceId = "rejecting", IPAddressPort = rejecting.Address };
+                DeviceManager.getInstence().AddDeviceByServiceId(device);
+                new HttpSMS(rejecting.Address).Import(new List<HttpThreadsEntity>() { Thread("Rejected thread", "no"), new HttpThreadsEntity() { threadsname = "Empty thread" } });
+                DeviceManager.getInstence().RemoveDeviceByServiceId(device);
+            }
+            Assert.Contains(ResultDataManager.getInstence().FailedCollection, f => f.Key == "Rejected thread");
+            Assert.DoesNotContain(ResultDataManager.getInstence().FailedCollection, f => f.Key == "Empty thread");
             Assert.True(sms.EraseDevice());
         }
 

@@ -74,6 +74,24 @@ namespace BackEnd.Tests
                     Assert.NotEmpty(monitor.RequestQuickMarkData());
                     Assert.True(events.TryTake(out received, 10000));
                     Assert.Equal("invalid:True", received);
+
+                    // The replaced code's poll stops at once, so the new code pairs at once.
+                    phone.ScanShownCode();
+                    while (events.TryTake(out received, 20000) && received != "connected:Wifi Phone") { }
+                    Assert.Equal("connected:Wifi Phone", received);
+                    monitor.DisConnection(DeviceManager.getInstence().FindDeviceByServiceId("wifi-pairing-test"));
+                    while (events.TryTake(out received, 10000) && received != "disconnected:wifi-pairing-test") { }
+                    while (events.TryTake(out received, 1000)) { }
+
+                    // A phone already linked over USB scans the code: its poll ends and the code is invalid.
+                    ARDeviceInfo usbLinked = new ARDeviceInfo() { SerialNumber = "usb-linked", ServiceId = "wifi-pairing-test" };
+                    DeviceManager.getInstence().AddDeviceByServiceId(usbLinked);
+                    byte[] shown = monitor.RequestQuickMarkData();
+                    phone.ScanShownCode();
+                    Assert.True(events.TryTake(out received, 20000));
+                    Assert.Equal("invalid:True", received);
+                    Assert.NotEqual(shown, monitor.RequestQuickMarkData());
+                    DeviceManager.getInstence().RemoveDeviceByServiceId(usbLinked);
                 }
                 finally
                 {

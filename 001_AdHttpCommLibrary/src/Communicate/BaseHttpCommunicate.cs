@@ -193,6 +193,7 @@ namespace AdHttpCommLibrary.Communicate
 
         public void PauseCommand()
         {
+            this.autoReset?.Reset();
             this.IsSuspend = true;
         }
 

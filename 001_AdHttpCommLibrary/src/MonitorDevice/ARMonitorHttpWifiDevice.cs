@@ -256,7 +256,7 @@ namespace AdHttpCommLibrary.MonitorDevice
         {
             bool res = false;
 
-            System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
+            using System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
 
             // Send blocks the poll thread for the ping timeout. It throws on an invalid address,
             // and that throw is caught by the poll loop's catch.
@@ -294,8 +294,8 @@ namespace AdHttpCommLibrary.MonitorDevice
             CancellationTokenSource tokenSource = new CancellationTokenSource();
             CancellationToken cancellation = tokenSource.Token;
             // The body runs under _connectLock, so a new poll can't start polling until an old one
-            // leaves the lock. Cancellation only stops a task that has not started yet; a running
-            // loop never checks the token.
+            // leaves the lock. Cancellation stops a task that has not started yet, and ends a
+            // running loop at its next check without clearing the QR again.
             Task monitorTask = new Task(() =>
             {
                 lock (_connectLock)
@@ -334,11 +334,10 @@ namespace AdHttpCommLibrary.MonitorDevice
                                         if (usbDevice != null && usbDevice.ConnectType == DeviceConnectEnum.Usb)
                                         {
                                             LogMessager.Write("Usb Connected" + httpResponse.ResponseCode, LogMessager.LogMessageType.Info);
-                                            // Returns straight away when a USB link exists for
-                                            // this device. This skips the QR clear and the invalid
-                                            // event below, and leaves the token source in
-                                            // _cancelList.
-                                            return;
+                                            // Stops polling when a USB link exists for this
+                                            // device; the code is cleared and reported as invalid
+                                            // below.
+                                            break;
                                         }
 
                                         ARDeviceInfo deviceInfo = new ARDeviceInfo();
@@ -384,10 +383,9 @@ namespace AdHttpCommLibrary.MonitorDevice
                                 catch (Exception ex)
                                 {
                                     LogMessager.Write("MonitorData Error:" + httpResponse.ResponseCode + "\n" + ex.StackTrace);
-                                    // A parse or socket error is logged and the poll goes on with
-                                    // no 2 s sleep. The finally block still closes the response,
+                                    // A parse or socket error is logged and the poll goes on after
+                                    // the 2 s sleep. The finally block still closes the response,
                                     // and the do-while check still counts this try.
-                                    continue;
                                 }
                                 finally
                                 {
@@ -399,13 +397,21 @@ namespace AdHttpCommLibrary.MonitorDevice
                                 LogMessager.WriteInfo("wifi connect status:" + httpResponse.ResponseCode);
                             }
                         }
-                        Thread.Sleep(sleepTime);
-                    } while ((sleepLimit--) > 0);
+                        cancellation.WaitHandle.WaitOne(sleepTime);
+                    } while (!cancellation.IsCancellationRequested && (sleepLimit--) > 0);
 
-                    // Any exit other than the USB return ends here, so a code that paired a phone
-                    // is also cleared and reported as invalid.
-                    _cancelList.Remove(tokenSource);
-                    ClearQrCoder();
+                    // Every exit but a cancel ends here, so a code that paired a phone is also
+                    // cleared and reported as invalid. A cancelled poll was already cleared by its
+                    // cancel callback, under the same lock as the fetch that cancelled it.
+                    lock (_qrLock)
+                    {
+                        if (cancellation.IsCancellationRequested)
+                        {
+                            return;
+                        }
+                        _cancelList.Remove(tokenSource);
+                        ClearQrCoder();
+                    }
 
                     if (ARWifiQRInvalidEvent != null)
                     {

@@ -49,11 +49,15 @@ namespace AdHttpCommLibrary.Communicate.Apk
                     HttpDeleteApkResultTrack apkTracks = ToolHelper.Serializa.SerializerHelper.DeserializeObject<HttpDeleteApkResultTrack>
                         (respString);
 
-                    // A response that does not deserialize leaves result at its previous value, so
-                    // a failed request after a success still counts as "ok".
+                    // A failed request or a response that does not deserialize counts as a failed
+                    // uninstall.
                     if (apkTracks != null)
                     {
                         result = apkTracks.result;
+                    }
+                    else
+                    {
+                        result = "";
                     }
 
                     // The comparison is case-insensitive, so "OK" and "ok" both count as a

@@ -236,17 +236,24 @@ namespace AdHttpCommLibrary.Communicate.Calendar
                 {
                     return calendarEventList;
                 }
-                // Fetches at most the first 1000 events of a calendar in one request; later events
-                // are not paged in.
-                var requestData = SerializerHelper.SerializerObject(new HttpRequestCalendarEventTrack()
+                // Pages through the calendar's events 1000 at a time; the reply's start field gives
+                // the next offset and -1 ends the loop.
+                var requestTrack = new HttpRequestCalendarEventTrack()
                 {
                     calendarId = id, start = 0, count = 1000
-                });
+                };
                 var url = string.Format(AdHttpRequestURLManager.getInstence().requestCalendarEventURL, _requestIP);
                 LogMessager.WriteInfo(string.Format("Start GetHttpCalendarEvent id:{0}", id));
-                // An unparseable reply makes Deserialize return null, and reading list then
-                // throws; the catch returns null.
-                calendarEventList = SerializerHelper.DeserializeObject<HttpCalendarEventRoot>(RequestHttpData(url, 10000, "POST", requestData)).list;
+                var events = new List<HttpCalendarEventModel>();
+                do
+                {
+                    // An unparseable reply makes Deserialize return null, and reading it then
+                    // throws; the catch returns null.
+                    var page = SerializerHelper.DeserializeObject<HttpCalendarEventRoot>(RequestHttpData(url, 10000, "POST", SerializerHelper.SerializerObject(requestTrack)));
+                    events.AddRange(page.list);
+                    requestTrack.start = page.start;
+                } while (requestTrack.start != -1);
+                calendarEventList = events;
 
             }
             catch (Exception ex)

@@ -46,11 +46,9 @@ namespace AdHttpCommLibrary.Communicate.SMS
                 track.threads_ids = new List<string>();
                 int deleteCount = 0;
                 // A key with any other suffix, or with more than one colon, is silently dropped.
-                // deleteCount ends up holding only the value of the last entry enumerated, not a
-                // sum.
                 foreach(var item in deleteList)
                 {
-                    deleteCount = item.Value;
+                    deleteCount += item.Value;
                     string[] dicStr = item.Key.Split(':');
                     if(item.Key.EndsWith(":THREAD"))
                     {
@@ -177,7 +175,7 @@ namespace AdHttpCommLibrary.Communicate.SMS
                     LogMessager.WriteInfo("Start Import HttpSMS");
                     result = RequestHttpData(requestUrl, 10000, "POST", requestData, true);
                     HttpInsertSMSResultTrack resultTrack = SerializerHelper.DeserializeObject<HttpInsertSMSResultTrack>(result);
-                    // A thread that the phone rejects raises no event and is not added to the
+                    // A thread that the phone rejects raises a failure event and is added to the
                     // failed collection.
                     if (resultTrack != null && resultTrack.result == true)
                     {
@@ -192,12 +190,12 @@ namespace AdHttpCommLibrary.Communicate.SMS
                                 OnSingleTransferSuccessEvent(true, 1, thread.smsList.Count);
                             }
                         }
-                        else
-                        {
-                            OnSingleTransferSuccessEvent(false, 0, 0);
-                            ResultDataManager.getInstence().AddFailedToCollection(thread.threadsname, result);
-                            continue;
-                        }
+                    }
+                    else
+                    {
+                        OnSingleTransferSuccessEvent(false, 0, 0);
+                        ResultDataManager.getInstence().AddFailedToCollection(thread.threadsname, result);
+                        continue;
                     }
                     // smsList != null 
                     if( thread.smsList != null )
