@@ -8,6 +8,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
+    [Collection("Adb")]
     public class RootAndMediaTests
     {
         private static CheckRootStatus CheckRoot(string serial, string folders)
@@ -37,6 +38,14 @@ namespace BackEnd.Tests
                 CheckRootStatus plain = CheckRoot("PLAIN01", "");
                 Assert.False(plain.IsRoot);
                 Assert.Equal("", plain.RootName);
+
+                // The same check again on a phone without root; a phone adb can't reach; no serial
+                // with one phone attached.
+                Assert.True(Task.Run(() => rooted.CheckDeviceRootStatus("PLAIN01")).Wait(30000));
+                Assert.False(rooted.IsRoot);
+                Assert.False(CheckRoot("GONE01", "").IsRoot);
+                AdbStub.Unplug("PLAIN01");
+                Assert.True(CheckRoot("", "").IsRoot);
             }
             finally
             {

@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -57,6 +58,7 @@ namespace BackEnd.Tests
         }
     }
 
+    [Collection("Adb")]
     public class UsbPhoneTests : IClassFixture<UsbMonitorFixture>
     {
         private readonly UsbMonitorFixture _usb;
@@ -161,6 +163,13 @@ namespace BackEnd.Tests
                 Assert.Equal("connecting:USB0003", _usb.Next("USB0003"));
                 Assert.Equal("connected:USB0003:USB Phone", _usb.Next("USB0003"));
                 Assert.Equal("3", File.ReadAllText(AdbStub.DevicePath("USB0003", "app")).Trim());
+
+                // The phone drops off adb and comes back with its app still running: it connects again.
+                AdbStub.Run("plug", "USB0003", "18d1", "4ee7", "offline");
+                Thread.Sleep(3000);
+                AdbStub.Plug("USB0003");
+                Assert.Equal("connecting:USB0003", _usb.Next("USB0003"));
+                Assert.Equal("connected:USB0003:USB Phone", _usb.Next("USB0003"));
             }
             finally
             {

@@ -103,8 +103,9 @@ namespace AdCommLibrary.MonitorDevice
         /// </summary>
         public void UnRegisterDevicesMonitor()
         {
-            // Only the connect, disconnect, driver, debug-mode and offline handlers are detached.
-            // The monitor instance and the queue subscription stay.
+            // Only the queue subscription and the connect, disconnect, driver, debug-mode and
+            // offline handlers are detached. The monitor instance stays.
+            _msgQManager.ConnectMsgEvevnt -= ConnectQMsgEvevntMethod;
             if (_deviceMonitor != null)
             {
                 _deviceMonitor.DeviceConnectEvent -= deviceMonitor_ConnectedEvent;
@@ -306,7 +307,7 @@ namespace AdCommLibrary.MonitorDevice
             ARDeviceInfo usbDevice = deviceObject;
 
             //扫描二维码时使用WIFI ADB连接（判断条件是存在有连接的USB设备）
-            if (DeviceManager.getInstence().GetDeviceCount() != 0)
+            if (usbDevice != null && DeviceManager.getInstence().GetDeviceCount() != 0)
             {
                 LogMessager.WriteInfo("Start query connecting android device info.");
                 SocketFactory.getInstence().SetConnectMode(usbDevice.SerialNumber, ConnectModeEnum.Usb);
@@ -331,9 +332,10 @@ namespace AdCommLibrary.MonitorDevice
                                     int websoketLocalPort = SocketFactory.getInstence().GetWebSocket(usbDevice.SerialNumber);
                                     string websocketUrlStr = string.Format("127.0.0.1:{0}", websoketLocalPort);
                                     deviceObject.ServiceId = androidHttpResultTrack.serviceId;
-                                    // Only the serviceId decides a duplicate. The device is
-                                    // refused whatever the connect type of the matching record.
-                                    if (DeviceManager.getInstence().FindDeviceByServiceId(androidHttpResultTrack.serviceId) != null)
+                                    // Only the serviceId decides a duplicate: another record
+                                    // with it refuses the device, whatever its connect type.
+                                    ARDeviceInfo sameService = DeviceManager.getInstence().FindDeviceByServiceId(androidHttpResultTrack.serviceId);
+                                    if (sameService != null && sameService != deviceObject)
                                     {
                                         LogMessager.Write("WIFI Connected" + response.ResponseCode, LogMessager.LogMessageType.Info);
                                         isAllowConnected = false;
@@ -349,6 +351,10 @@ namespace AdCommLibrary.MonitorDevice
                             {
                                 response.Close();
                             }
+                        }
+                        else
+                        {
+                            response.Close();
                         }
                     }
                 }
@@ -411,53 +417,61 @@ namespace AdCommLibrary.MonitorDevice
             if (compatibleResult == 0)
             {
                 //防止反复插拔设备导致正在连接的线程还未退出锁资源，新的线程也在等待资源，依次排队锁资源
-                while ((connectedCount++) != 0)
+                while (Interlocked.CompareExchange(ref connectedCount, 1, 0) != 0)
                 {
                     Thread.Sleep(500);
                 }
-                lock (lockdevice)
+                try
                 {
-                    isConnected = true;
-                    // isConnected was set just above, so the check on it always passes here. Only
-                    // the null check on the event matters.
-                    if (AROpenDebugCompleteEvent != null && isConnected)
+                    lock (lockdevice)
                     {
-                        AROpenDebugCompleteEvent();
-                    }
-                    if (usbDevice != null)
-                    {
-                        // A record already marked USB gets the full install, start and socket
-                        // sequence. A record reached from Wi-Fi is only flipped to USB and
-                        // reported as a connect-type change. No app is installed or restarted for
-                        // it.
-                        if (usbDevice.ConnectType == DeviceConnectEnum.USB)
+                        isConnected = true;
+                        // isConnected was set just above, so the check on it always passes here. Only
+                        // the null check on the event matters.
+                        if (AROpenDebugCompleteEvent != null && isConnected)
                         {
-                            usbDevice.SerialNumber = serialNumber;
-                            startApkNum = 0;
-                            bool isCommunicate = false, isInstallApk = false;
-                            InstallOrUpdateApk(usbDevice, out isCommunicate, out isInstallApk);
-                            if (isCommunicate)
+                            AROpenDebugCompleteEvent();
+                        }
+                        if (usbDevice != null)
+                        {
+                            // A record already marked USB gets the full install, start and socket
+                            // sequence. A record reached from Wi-Fi is only flipped to USB and
+                            // reported as a connect-type change. No app is installed or restarted for
+                            // it.
+                            if (usbDevice.ConnectType == DeviceConnectEnum.USB)
                             {
-                                StartAndroidApk(usbDevice, isInstallApk, ref startApkNum);
+                                usbDevice.SerialNumber = serialNumber;
+                                startApkNum = 0;
+                                bool isCommunicate = false, isInstallApk = false;
+                                InstallOrUpdateApk(usbDevice, out isCommunicate, out isInstallApk);
+                                if (isCommunicate)
+                                {
+                                    StartAndroidApk(usbDevice, isInstallApk, ref startApkNum);
+                                }
+                            }
+                            else
+                            {
+                                // This flag lets the disconnect handler turn the record back into a
+                                // Wi-Fi device when the cable is pulled, instead of removing it.
+                                usbDevice.isSwitchFromWIFI = true;
+                                usbDevice.ConnectType = DeviceConnectEnum.USB;
+                                SocketFactory.getInstence().SetConnectMode(usbDevice.SerialNumber, ConnectModeEnum.Usb);
+                                if (ARChangeConnectTypeEvent != null)
+                                {
+                                    ARChangeConnectTypeEvent(usbDevice);
+                                }
                             }
                         }
                         else
                         {
-                            // This flag lets the disconnect handler turn the record back into a
-                            // Wi-Fi device when the cable is pulled, instead of removing it.
-                            usbDevice.isSwitchFromWIFI = true;
-                            usbDevice.ConnectType = DeviceConnectEnum.USB;
-                            SocketFactory.getInstence().SetConnectMode(usbDevice.SerialNumber, ConnectModeEnum.Usb);
-                            if (ARChangeConnectTypeEvent != null)
-                            {
-                                ARChangeConnectTypeEvent(usbDevice);
-                            }
+                            LogMessager.WriteInfo("Only connection one device, return connnect device.");
                         }
                     }
-                    else
-                    {
-                        LogMessager.WriteInfo("Only connection one device, return connnect device.");
-                    }
+                }
+                finally
+                {
+                    // Releases the waiters in the loop above, also when the connect throws.
+                    connectedCount = 0;
                 }
             }
             else if (compatibleResult == -1)
@@ -468,10 +482,6 @@ namespace AdCommLibrary.MonitorDevice
             {
                 deviceMonitor_DeviceConnectErrorEvent(ErrorEnum.MISMATCHED, "Not support android device.", 0);
             }
-            // This reset releases the waiters in the loop above. It runs on every path past that
-            // loop, including the unsupported and mismatched branches. The early returns above it
-            // never touched the counter.
-            connectedCount = 0;
         }
 
         private bool deviceMonitor_DisconnectedEvent(UsbDeviceInfo usbDeviceInfo)
@@ -822,6 +832,7 @@ namespace AdCommLibrary.MonitorDevice
                 else
                 {
                     LogMessager.WriteInfo("ReMonitorData httpReq response:" + response.ResponseCode);
+                    response.Close();
                     // After a non-OK reply the request is retried exactly once. The retry also
                     // requires ip and socketIp to be present before it opens the WebSocket.
                     httpReq = new HttpReqNetClient(string.Format("http://127.0.0.1:{0}/adbconnect", localPort), "GET");
@@ -867,6 +878,7 @@ namespace AdCommLibrary.MonitorDevice
                             else
                             {
                                 LogMessager.WriteInfo("MonitorData httpReq response:" + response.ResponseCode);
+                                httpResponse.Close();
                                 // The error event is raised only when the retry itself answers
                                 // non-OK. A null retry response produces no event.
                                 if (ARDeviceConnectErrorEvent != null)

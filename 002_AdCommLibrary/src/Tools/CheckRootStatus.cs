@@ -94,12 +94,14 @@ namespace AdCommLibrary.Tools
 
         public void CheckDeviceRootStatus(string serialNumber)
         {
-            // An empty or null serial is let through, and "-s" then has no value.
+            // An empty or null serial is let through, and adb then takes the one phone attached.
             if (!string.IsNullOrEmpty(serialNumber) && !SafeSerial.IsMatch(serialNumber))
             {
                 LogMessager.WriteInfo("Check device root: invalid serial number");
                 return;
             }
+            IsRoot = false;
+            RootName = "";
             string containDir = "";
             string[] dirArray = null;
             try
@@ -137,8 +139,9 @@ namespace AdCommLibrary.Tools
             }
             string finished = ("echo \"ADB_TASK_FINISHED\"");
             // The trailing echo marks the end of the listing so the output handler can close
-            // cmd.exe when no superuser binary is found.
-            string paramsStr = string.Format("adb -s {0} shell \"{1}{2}\"", serialNumber, containDir, finished);
+            // cmd.exe when no superuser binary is found; when adb itself fails, cmd.exe echoes it.
+            string device = string.IsNullOrEmpty(serialNumber) ? "" : "-s " + serialNumber + " ";
+            string paramsStr = string.Format("adb {0}shell \"{1}{2}\" || {2}", device, containDir, finished);
             SyncCmdExcute(paramsStr);
         }
 

@@ -478,6 +478,7 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                         return client;
                     }
 
+                    client.Close();
                     return null;
                 }
             }
@@ -541,6 +542,7 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                 if (client == null)
                 {
                     LogMessager.WriteInfo("Create socket failed.");
+                    PortTable.Instance.Release(port);
 
                     //杀掉 ADB 进程
                     KillADBResetForward();
@@ -550,7 +552,8 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                 }
 
                 // A socket is pooled only after it connects and passes CheckSocketIsAllow.
-                // Otherwise null is returned and the connected socket is not closed here.
+                // Otherwise null is returned, and the connected socket is closed with its port and
+                // forward released.
                 if (client != null && client.Connected)
                 {
                     if (CheckSocketIsAllow(client))
@@ -561,6 +564,7 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                     }
 
                     LogMessager.WriteInfo("New Create socket can't be used");
+                    CloseInternalDisposeSocket(client, serialNumber);
                     return null;
                 }
             }
