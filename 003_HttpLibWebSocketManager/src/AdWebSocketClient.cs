@@ -143,12 +143,13 @@ namespace HttpLib.WebSocketManager
                             RemoveConnectedWebSocket();
                         }
                     };
-                    // Connect blocks until the socket opens or throws. The handshake is only
-                    // queued here and is sent once the sender loop is started by Start.
+                    // Connect blocks until the socket opens or fails; a failure is reported through
+                    // the error event, which tears the socket down. The handshake is only queued
+                    // here and is sent once the sender loop is started by Start.
                     _cln.Connect();
                     //发送连接请求
                     SendHandshakeRequest();
-                    isSuccess = true;
+                    isSuccess = _cln != null && _cln.ReadyState == WebSocketState.Open;
                     reconnectCount = 0;
                 }
                 catch (Exception ex)
@@ -222,15 +223,15 @@ namespace HttpLib.WebSocketManager
         }
 
         /// <summary>
-        /// The DISCONNECT is queued before _isRemoved is set, and the caller is told right away
+        /// _isRemoved is set before the DISCONNECT is queued, and the caller is told right away
         /// without waiting for the phone's reply.
         /// </summary>
         public void DisDeviceConnect()
         {
             LogMessager.WriteInfo(string.Format("Send Disconnect:{0}====DeviceType:{1}", _clientAccessProgressUrl, _connectEnumType));
             Console.WriteLine("Send Disconnect :" + _clientAccessProgressUrl + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
-            SendTaskRequest(Convert.ToInt32(AdWifiConnStatusCode.DISCONNECT).ToString());
             _isRemoved = true;
+            SendTaskRequest(Convert.ToInt32(AdWifiConnStatusCode.DISCONNECT).ToString());
             _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.DISCONNECT, _connectEnumType);
         }
         private void _cln_OnError(object sender, ErrorEventArgs e)
@@ -264,8 +265,9 @@ namespace HttpLib.WebSocketManager
                     try
                     {
                         // The closed flag is set before closing so the background loops stop on
-                        // their next check.
+                        // their next check; the event wakes a sender loop waiting for a message.
                         isClosed = true;
+                        _eventWait.Set();
                         if (_cln.ReadyState == WebSocketState.Open || _cln.ReadyState == WebSocketState.Connecting)
                         {
                             _cln.Close();
