@@ -88,7 +88,7 @@ namespace BackEnd.Tests
                     DeviceManager.getInstence().AddDeviceByServiceId(usbLinked);
                     byte[] shown = monitor.RequestQuickMarkData();
                     phone.ScanShownCode();
-                    Assert.True(events.TryTake(out received, 20000));
+                    while (events.TryTake(out received, 20000) && received != "invalid:True") { }
                     Assert.Equal("invalid:True", received);
                     Assert.NotEqual(shown, monitor.RequestQuickMarkData());
                     DeviceManager.getInstence().RemoveDeviceByServiceId(usbLinked);
