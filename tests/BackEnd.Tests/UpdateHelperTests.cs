@@ -55,7 +55,7 @@ namespace BackEnd.Tests
             string setup = Path.Combine(Path.GetTempPath(), "calriVio", "Setup");
             Directory.CreateDirectory(setup);
             File.WriteAllText(Path.Combine(setup, name), string.Join(";", url, _appFolder.Replace(" ", "_"), "UpdTestApp.exe", _logFolder) + "\n");
-            string dll = Directory.GetFiles(Path.Combine(PhoneAppProcess.RepoRoot, "004_UpdateHelper", "bin"), "UpdateHelper.dll", SearchOption.AllDirectories)
+            string dll = Directory.GetFiles(Path.Combine(PhoneAppProcess.RepoRoot, "UpdateHelper", "bin"), "UpdateHelper.dll", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
             File.Copy(Path.Combine(PhoneAppProcess.RepoRoot, "stubs", "7z.exe"), Path.Combine(Path.GetDirectoryName(dll), "7z.exe"), true);
 
