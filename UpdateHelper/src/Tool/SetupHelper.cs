@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using UpdateHelper.Tool.Dwonload;
+using UpdateHelper.Tool.Download;
 
 namespace UpdateHelper.Tool
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 
-namespace UpdateHelper.Tool.Dwonload
+namespace UpdateHelper.Tool.Download
 {
     /// <summary>
     /// 下载帮助类
