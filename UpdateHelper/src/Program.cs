@@ -72,8 +72,8 @@ namespace UpdateHelper
                 string updateConfigPath = Path.Combine(Path.GetTempPath(), "calriVio", "Setup", args[0]);
                 if (File.Exists(updateConfigPath))
                 {
-                    OutputMessgae(OperationEnum.Log, "Start read update info.");
-                    string dwonloadURL = "";
+                    OutputMessage(OperationEnum.Log, "Start read update info.");
+                    string downloadURL = "";
                     string folderPath = "";
                     string exeName = "";
 
@@ -82,33 +82,33 @@ namespace UpdateHelper
                         using (StreamReader reader = new StreamReader(updateConfigPath))
                         {
                             string line = reader.ReadLine();
-                            var array = line.Replace("_", " ").Split(new string[] { ";" }, StringSplitOptions.None);
+                            var fields = line.Replace("_", " ").Split(new string[] { ";" }, StringSplitOptions.None);
 
-                            if (array.Length>1)
+                            if (fields.Length>1)
                             {
-                                exeName = array[2];
-                                folderPath = array[1];
-                                dwonloadURL = array[0];
-                                logFolderPath = array[3];
+                                exeName = fields[2];
+                                folderPath = fields[1];
+                                downloadURL = fields[0];
+                                logFolderPath = fields[3];
                                 success = true;
                             }                      
                         }
                     }
                     catch (Exception ex)
                     {
-                        OutputMessgae(OperationEnum.DwonloadError, ex.Message);
+                        OutputMessage(OperationEnum.DwonloadError, ex.Message);
                     }
                     File.Delete(updateConfigPath);
                     if (success)
                     {
-                        OutputMessgae(OperationEnum.StartSuccess);
-                        SetupHelper helper = new SetupHelper(dwonloadURL, folderPath, exeName);
+                        OutputMessage(OperationEnum.StartSuccess);
+                        SetupHelper helper = new SetupHelper(downloadURL, folderPath, exeName);
                         helper.StartDownload();
                     }
                 }
                 else
                 {
-                    OutputMessgae(OperationEnum.Log, "Can not find config file, path: " + updateConfigPath);
+                    OutputMessage(OperationEnum.Log, "Can not find config file, path: " + updateConfigPath);
                 }
             }
 
@@ -123,7 +123,7 @@ namespace UpdateHelper
         /// </summary>
         /// <param name="operation"></param>
         /// <param name="message"></param>
-        public static void OutputMessgae(OperationEnum operation,string message="")
+        public static void OutputMessage(OperationEnum operation,string message="")
         {
             Console.WriteLine(operation.ToString()+":"+message);
         }

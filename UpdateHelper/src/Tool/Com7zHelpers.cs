@@ -89,7 +89,7 @@ namespace UpdateHelper.Tool
                         {
                             builder.Append("DeCompress File Failed.");
                             builder.AppendLine();
-                            Program.OutputMessgae(OperationEnum.Log, "DeCompress File Failed.");
+                            Program.OutputMessage(OperationEnum.Log, "DeCompress File Failed.");
                             result = false;
                         }
                         else
@@ -101,7 +101,7 @@ namespace UpdateHelper.Tool
                     {
                         builder.Append("DeCompress File Not Exsit.");
                         builder.AppendLine();
-                        Program.OutputMessgae(OperationEnum.Log, "DeCompress File Not Exsit.");
+                        Program.OutputMessage(OperationEnum.Log, "DeCompress File Not Exsit.");
                         result = false;
                     }
                 }
@@ -125,8 +125,7 @@ namespace UpdateHelper.Tool
         private bool RunProcess(string arguments, ref StringBuilder builder)
         {
             bool result = false;
-            string filename = "7z.exe";
-            String fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filename);
+            string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "7z.exe");
             if (!File.Exists(fileName))
             {
                 builder.Append("7z.exe is not exists: "+ fileName);
@@ -152,9 +151,9 @@ namespace UpdateHelper.Tool
                     }
                 }
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
-                builder.Append("Run process failed: " + ee.Message);
+                builder.Append("Run process failed: " + ex.Message);
                 builder.Append("\r\n");
                 result = false;
             }

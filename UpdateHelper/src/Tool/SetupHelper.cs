@@ -20,10 +20,10 @@ namespace UpdateHelper.Tool
         /// 构造函数
         /// </summary>
         /// <param name="url"></param>
-        public SetupHelper(string url,string folerPath,string exeName)
+        public SetupHelper(string url,string folderPath,string exeName)
         {
             this.downloadURL = url;
-            this.startupFolderPath = folerPath;
+            this.startupFolderPath = folderPath;
             this.startupName = exeName;
         }
 
@@ -49,7 +49,7 @@ namespace UpdateHelper.Tool
             string name = "Setup-"+DateTime.Now.ToString("HHmmssMMddyyyy")+".7z";
 
             this.downloadFileFullPath = Path.Combine(downloadFolder, name);         
-            Program.OutputMessgae(OperationEnum.Log, "Save folder: "+ downloadFileFullPath);
+            Program.OutputMessage(OperationEnum.Log, "Save folder: "+ downloadFileFullPath);
 
             this.builder.Append("Save Path: " + downloadFileFullPath);
             builder.AppendLine();
@@ -61,22 +61,22 @@ namespace UpdateHelper.Tool
             downloadHelper.DownloadComplete -= DownloadHelper_DownloadComplete;
         }
 
-        private void DownloadHelper_DownloadProgress(double obj)
+        private void DownloadHelper_DownloadProgress(double progress)
         {
-            Program.OutputMessgae(OperationEnum.DwonloadProgress,obj.ToString());
+            Program.OutputMessage(OperationEnum.DwonloadProgress,progress.ToString());
         }
 
-        private void DownloadHelper_DownloadComplete(bool obj)
+        private void DownloadHelper_DownloadComplete(bool isSuccess)
         {
-            this.builder.Append("Dwonload Complete: " + obj.ToString());
+            this.builder.Append("Dwonload Complete: " + isSuccess.ToString());
             builder.AppendLine();
-            Program.OutputMessgae(OperationEnum.DwonloadComplete, obj.ToString());
-            if (obj)
+            Program.OutputMessage(OperationEnum.DwonloadComplete, isSuccess.ToString());
+            if (isSuccess)
             {
                 string state=Console.ReadLine();
                 if(state== "true")
                 {
-                    Program.OutputMessgae(OperationEnum.InstallStart);
+                    Program.OutputMessage(OperationEnum.InstallStart);
                     UpdateFile();
                 }              
             }
@@ -137,7 +137,7 @@ namespace UpdateHelper.Tool
                 WriteUpdateResult(ex.Message);
                 this.builder.Append("Copy File Failed : "+ex.Message);
                 builder.AppendLine();
-                Program.OutputMessgae(OperationEnum.Log, "Update file failed, message: " + ex.Message);
+                Program.OutputMessage(OperationEnum.Log, "Update file failed, message: " + ex.Message);
             }
             finally
             {
@@ -169,8 +169,8 @@ namespace UpdateHelper.Tool
                         if (file.EndsWith(".exe"))
                         {
                             name = Path.GetFileNameWithoutExtension(file);
-                            System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
-                            foreach (System.Diagnostics.Process item in processes)
+                            Process[] processes = Process.GetProcesses();
+                            foreach (Process item in processes)
                             {
                                 if (curName == item.ProcessName)
                                 {
@@ -226,7 +226,7 @@ namespace UpdateHelper.Tool
         /// <summary>
         /// 记录结果
         /// </summary>
-        private void WriteUpdateResult(string success)
+        private void WriteUpdateResult(string result)
         {
             string configFile = Path.Combine(startupFolderPath, "setup.ini");
             bool noException = true ;
@@ -243,11 +243,11 @@ namespace UpdateHelper.Tool
             }
             if (noException)
             {
-                using (FileStream fs = new FileStream(configFile, System.IO.FileMode.CreateNew, System.IO.FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(configFile, FileMode.CreateNew, FileAccess.ReadWrite))
                 {
                     using (StreamWriter sw = new StreamWriter(fs))
                     {
-                        sw.WriteLine(success);
+                        sw.WriteLine(result);
                     }
                 }
             }

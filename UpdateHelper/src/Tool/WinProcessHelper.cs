@@ -36,14 +36,14 @@ namespace UpdateHelper.Tool
         /// <summary>
         /// 根据ID杀死执行进程
         /// </summary>
-        /// <param name="PID"></param>
+        /// <param name="pid"></param>
         /// <returns></returns>
-        public static void KillProc(int PID)
+        public static void KillProc(int pid)
         {
-            Process[] pro = Process.GetProcesses();//获取已开启的所有进程
-            foreach (Process p in pro)
+            Process[] processes = Process.GetProcesses();//获取已开启的所有进程
+            foreach (Process p in processes)
             {
-                if (p.Id == PID)
+                if (p.Id == pid)
                 {
                     p.Kill();//关闭进程
                 }
@@ -53,14 +53,14 @@ namespace UpdateHelper.Tool
         /// <summary>
         /// 根据名称杀死执行进程
         /// </summary>
-        /// <param name="processname"></param>
+        /// <param name="processName"></param>
         /// <returns></returns>
-        public static void KillProc(string processname)
+        public static void KillProc(string processName)
         {
-            Process[] pro = Process.GetProcesses();//获取已开启的所有进程
-            foreach (Process p in pro)
+            Process[] processes = Process.GetProcesses();//获取已开启的所有进程
+            foreach (Process p in processes)
             {
-                if (p.ProcessName.ToString().ToLower() == processname.ToLower())
+                if (p.ProcessName.ToLower() == processName.ToLower())
                 {
                     p.Kill();//关闭进程
                 }
@@ -74,10 +74,10 @@ namespace UpdateHelper.Tool
         public static List<ProcessEntry> GetUsedProcess()
         {
             List<ProcessEntry> processlist = new List<ProcessEntry>();
-            Process[] Processlist = Process.GetProcessesByName("ATH");
-            if (Processlist.Count() > 0)
+            Process[] processes = Process.GetProcessesByName("ATH");
+            if (processes.Count() > 0)
             {
-                foreach (Process p in Processlist)
+                foreach (Process p in processes)
                 {
                     var getresult = GetUsedProcess(p.Id, ref processlist);
                     if (getresult == false)
@@ -98,12 +98,12 @@ namespace UpdateHelper.Tool
                   new ManagementObjectSearcher("Select ProcessId, Name, ParentProcessId From Win32_Process Where ParentProcessId=" + processid))
             using (ManagementObjectCollection moc = searcher.Get())
             {
-                string ProcessName = "";
+                string processName = "";
                 foreach (ManagementObject mo in moc)
                 {
                     childprocessid = Convert.ToInt32(mo["ProcessId"]);
-                    ProcessName = mo["Name"].ToString().ToLower();
-                    if (ProcessName.Contains("imobieupdate.exe")|| ProcessName.Contains("ath.exe"))
+                    processName = mo["Name"].ToString().ToLower();
+                    if (processName.Contains("imobieupdate.exe")|| processName.Contains("ath.exe"))
                     {
                         KillProc(childprocessid);
                     }
@@ -115,8 +115,7 @@ namespace UpdateHelper.Tool
         public static bool? GetUsedProcess(int processid, ref List<ProcessEntry> processlist)
         {
             bool? result = false;
-            int parentid = processid;
-            string query = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", parentid);
+            string query = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", processid);
             using ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2", query);
             using ManagementObjectCollection collection = search.Get();
             var results = collection.GetEnumerator();
@@ -139,7 +138,7 @@ namespace UpdateHelper.Tool
                 {
                     ProcessEntry processnew = new ProcessEntry();
                     processnew.Processname = parentProcess.ProcessName + ".exe";
-                    processnew.Pid = Convert.ToInt32(parentProcess.Id);
+                    processnew.Pid = parentProcess.Id;
                     processlist.Add(processnew);
                 }
             }

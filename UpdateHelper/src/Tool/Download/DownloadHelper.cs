@@ -24,12 +24,12 @@ namespace UpdateHelper.Tool.Download
         /// <summary>
         /// 下载响应流
         /// </summary>
-        private Stream st = null;
+        private Stream responseStream = null;
 
         /// <summary>
         /// 下载的输出流
         /// </summary>
-        private Stream so = null;
+        private Stream fileStream = null;
 
         /// <summary>
         /// 总共的字节数
@@ -59,25 +59,25 @@ namespace UpdateHelper.Tool.Download
             {
                 //调用下载开始
                 this.DownloadProgress?.Invoke(Math.Round((Convert.ToDouble(transferedByte) / Convert.ToDouble(totalByte)) * 100, 2));
-                st = this.GetWebStream(response, url);
-                if (st != null)
+                responseStream = this.GetWebStream(response, url);
+                if (responseStream != null)
                 {
-                    so = new FileStream(saveFullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    fileStream = new FileStream(saveFullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                 }
                 else
                 {
-                    Program.OutputMessgae(OperationEnum.DwonloadError, "Get WebStream is null.");
+                    Program.OutputMessage(OperationEnum.DwonloadError, "Get WebStream is null.");
                 }
-                if (so != null)
+                if (fileStream != null)
                 {
                     //缓存区
-                    byte[] by = new byte[848576];
+                    byte[] buffer = new byte[848576];
                     int getByteSize = 0;
                     int failedReads = 0;
                     // The .NET Core response stream has no read timeout; its request timeout applies instead.
-                    if (st.CanTimeout)
+                    if (responseStream.CanTimeout)
                     {
-                        st.ReadTimeout = 10000;
+                        responseStream.ReadTimeout = 10000;
                     }
                     try
                     {
@@ -85,7 +85,7 @@ namespace UpdateHelper.Tool.Download
                         {
                             try
                             {
-                                getByteSize = st.Read(by, 0, by.Length);//读取的字节数
+                                getByteSize = responseStream.Read(buffer, 0, buffer.Length);//读取的字节数
                             }
                             catch (Exception)
                             {
@@ -94,9 +94,9 @@ namespace UpdateHelper.Tool.Download
                             }
                             if (getByteSize == -22)
                             {
-                                if (st != null)
+                                if (responseStream != null)
                                 {
-                                    st.Close();
+                                    responseStream.Close();
                                 }
 
                                 if (response != null)
@@ -104,8 +104,8 @@ namespace UpdateHelper.Tool.Download
                                     response.Close();
                                 }
 
-                                st = ++failedReads > 3 ? null : this.tryGetResponseStream(url, response, transferedByte, totalByte);
-                                if (st != null)
+                                responseStream = ++failedReads > 3 ? null : this.TryGetResponseStream(url, response, transferedByte, totalByte);
+                                if (responseStream != null)
                                 {
                                     continue;
                                 }
@@ -119,7 +119,7 @@ namespace UpdateHelper.Tool.Download
                             failedReads = 0;
                             transferedByte += getByteSize;
                             this.DownloadProgress?.Invoke(Math.Round((Convert.ToDouble(transferedByte) / Convert.ToDouble(totalByte)) * 100, 2));
-                            so.Write(by, 0, getByteSize);//写文件
+                            fileStream.Write(buffer, 0, getByteSize);//写文件
                             //下载完毕
                             if (transferedByte >= totalByte)
                             {
@@ -129,18 +129,18 @@ namespace UpdateHelper.Tool.Download
                     }
                     catch (Exception ex)
                     {
-                        Program.OutputMessgae(OperationEnum.DwonloadError, "Download failed, message: " + ex.Message);
+                        Program.OutputMessage(OperationEnum.DwonloadError, "Download failed, message: " + ex.Message);
                     }
                     finally
                     {
-                        if (so != null)
+                        if (fileStream != null)
                         {
-                            so.Close();
+                            fileStream.Close();
                         }
 
-                        if (st != null)
+                        if (responseStream != null)
                         {
-                            st.Close();
+                            responseStream.Close();
                         }
 
                         if (response != null)
@@ -153,7 +153,7 @@ namespace UpdateHelper.Tool.Download
             }
             else
             {
-                Program.OutputMessgae(OperationEnum.DwonloadError, "Get Response is null.");
+                Program.OutputMessage(OperationEnum.DwonloadError, "Get Response is null.");
             }
         }
 
@@ -245,7 +245,7 @@ namespace UpdateHelper.Tool.Download
             return null;
         }
 
-        private Stream tryGetResponseStream(string url, HttpWebResponse currResponse, long fromRange, long toRange)
+        private Stream TryGetResponseStream(string url, HttpWebResponse currResponse, long fromRange, long toRange)
         {
             Stream result = null;
             HttpWebRequest request = null;
@@ -266,7 +266,7 @@ namespace UpdateHelper.Tool.Download
             }
             catch (Exception ex)
             {
-                Program.OutputMessgae(OperationEnum.DwonloadError, "Get stream again failed: " + ex.Message);
+                Program.OutputMessage(OperationEnum.DwonloadError, "Get stream again failed: " + ex.Message);
             }
             return result;
         }
