@@ -15,11 +15,11 @@ namespace HttpLib.WebSocketManager
     public class AdWebSocketClient
     {
         private int reconnectCount = 0;
-        private string _clientAccessProgressUrl;
+        private string _socketIp;
         private ARDeviceInfo _deviceInfo;
         private WebSocketSharp.WebSocket _cln;
         private CancellationTokenSource cts = new CancellationTokenSource();
-        private ConcurrentQueue<string> _runningIdQueue = new ConcurrentQueue<string>();
+        private ConcurrentQueue<string> _messageQueue = new ConcurrentQueue<string>();
         private Action<ARDeviceInfo, AdWifiConnStatusCode, DeviceConnectEnum> _connectStateAction;
         private DeviceConnectEnum _connectEnumType;
         private EventWaitHandle _eventWait = new EventWaitHandle(false, EventResetMode.ManualReset);
@@ -40,10 +40,10 @@ namespace HttpLib.WebSocketManager
         {
             _connectStateAction = connectStateAction;
             _deviceInfo = deviceInfo;
-            _clientAccessProgressUrl = socketIp;
+            _socketIp = socketIp;
             _connectEnumType = connectEnum;
         }
-        private bool BulidConnection()
+        private bool BuildConnection()
         {
             bool isSuccess = false;
             // Does nothing and returns false when a socket already exists. CloseConnect must null
@@ -52,7 +52,7 @@ namespace HttpLib.WebSocketManager
             {
                 try
                 {
-                    string webSocketAddress = string.Format(AdHttpRequestURLManager.getInstence().webSocketWSRequest, _clientAccessProgressUrl);
+                    string webSocketAddress = string.Format(AdHttpRequestURLManager.getInstence().webSocketWSRequest, _socketIp);
                     _cln = new WebSocketSharp.WebSocket(webSocketAddress);
                     _cln.OnError += _cln_OnError;
                     // Caps how long websocket-sharp waits on its handshake and ping responses.
@@ -60,27 +60,26 @@ namespace HttpLib.WebSocketManager
 
                     _cln.OnMessage += (sender, e) =>
                     {
-                        string commond = e.Data;
+                        string command = e.Data;
                         // The handshake reply is accepted as the WIFISUCCESS code, the
                         // NATCONNECTSUCCESS code, or the literal "200". Only the NAT code is
                         // reported as NAT; the other two are reported as WIFISUCCESS. Sending the
                         // first KEEPCONNECT starts the keep-alive echo.
-                        if (commond == Convert.ToInt32(AdWifiConnStatusCode.WIFISUCCESS).ToString() ||
-                        commond == Convert.ToInt32(AdWifiConnStatusCode.NATCONNECTSUCCESS).ToString() ||
-                        commond == "200")
+                        if (command == Convert.ToInt32(AdWifiConnStatusCode.WIFISUCCESS).ToString() ||
+                        command == Convert.ToInt32(AdWifiConnStatusCode.NATCONNECTSUCCESS).ToString() ||
+                        command == "200")
                         {
-                            LogMessager.WriteInfo(string.Format("BulidConnection Handshake Success:{0}====DeviceType:{1}", commond, _connectEnumType));
-                            Console.WriteLine("Handshake :" + _clientAccessProgressUrl + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
-                            AdWifiConnStatusCode strCode = AdWifiConnStatusCode.WIFISUCCESS;
-                            if (commond == Convert.ToInt32(AdWifiConnStatusCode.NATCONNECTSUCCESS).ToString())
+                            LogMessager.WriteInfo(string.Format("BulidConnection Handshake Success:{0}====DeviceType:{1}", command, _connectEnumType));
+                            Console.WriteLine("Handshake :" + _socketIp + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
+                            AdWifiConnStatusCode statusCode = AdWifiConnStatusCode.WIFISUCCESS;
+                            if (command == Convert.ToInt32(AdWifiConnStatusCode.NATCONNECTSUCCESS).ToString())
                             {
-                                strCode = AdWifiConnStatusCode.NATCONNECTSUCCESS;
+                                statusCode = AdWifiConnStatusCode.NATCONNECTSUCCESS;
                             }
-                            _connectStateAction?.Invoke(_deviceInfo, strCode, _connectEnumType);
-                            AdWifiConnStatusCode enumType = AdWifiConnStatusCode.KEEPCONNECT;
-                            SendTaskRequest(Convert.ToInt32(enumType).ToString());
+                            _connectStateAction?.Invoke(_deviceInfo, statusCode, _connectEnumType);
+                            SendTaskRequest(Convert.ToInt32(AdWifiConnStatusCode.KEEPCONNECT).ToString());
                         }
-                        else if (commond == Convert.ToInt32(AdWifiConnStatusCode.KEEPCONNECT).ToString())
+                        else if (command == Convert.ToInt32(AdWifiConnStatusCode.KEEPCONNECT).ToString())
                         {
                             // Counts the keep-alive so the watchdog can see the link is alive. The
                             // 2-second sleep runs on the receive callback and paces the echo, so
@@ -88,15 +87,14 @@ namespace HttpLib.WebSocketManager
                             // 15-second window.
                             _connTimeout++;
                             Thread.Sleep(2000);
-                            Console.WriteLine("KeepAlive :" + _clientAccessProgressUrl + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
-                            AdWifiConnStatusCode enumType = AdWifiConnStatusCode.KEEPCONNECT;
-                            SendTaskRequest(Convert.ToInt32(enumType).ToString());
+                            Console.WriteLine("KeepAlive :" + _socketIp + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
+                            SendTaskRequest(Convert.ToInt32(AdWifiConnStatusCode.KEEPCONNECT).ToString());
                         }
-                        else if (commond == Convert.ToInt32(AdWifiConnStatusCode.DISCONNECT).ToString())
+                        else if (command == Convert.ToInt32(AdWifiConnStatusCode.DISCONNECT).ToString())
                         {
                             _isKeepLoop = false;
-                            LogMessager.WriteInfo(string.Format("BulidConnection Disconnect Success:{0}====DeviceType:{1}", commond, _connectEnumType));
-                            Console.WriteLine("BulidConnection Disconnect :" + _clientAccessProgressUrl + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
+                            LogMessager.WriteInfo(string.Format("BulidConnection Disconnect Success:{0}====DeviceType:{1}", command, _connectEnumType));
+                            Console.WriteLine("BulidConnection Disconnect :" + _socketIp + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
                             // If DisDeviceConnect already reported DISCONNECT, _isRemoved
                             // suppresses a second report. The flag is then cleared so later
                             // disconnects report again.
@@ -107,36 +105,36 @@ namespace HttpLib.WebSocketManager
                             _isRemoved = false;
                             RemoveConnectedWebSocket();
                         }
-                        else if (commond == Convert.ToInt32(AdWifiConnStatusCode.APPFRONTGROUNG).ToString())
+                        else if (command == Convert.ToInt32(AdWifiConnStatusCode.APPFRONTGROUNG).ToString())
                         {
-                            LogMessager.WriteInfo("BulidConnection AppFG:" + commond);
+                            LogMessager.WriteInfo("BulidConnection AppFG:" + command);
                             _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.APPFRONTGROUNG, _connectEnumType);
                         }
-                        else if (commond == Convert.ToInt32(AdWifiConnStatusCode.APPBACKGROUNG).ToString())
+                        else if (command == Convert.ToInt32(AdWifiConnStatusCode.APPBACKGROUNG).ToString())
                         {
-                            LogMessager.WriteInfo("BulidConnection AppBG:" + commond);
+                            LogMessager.WriteInfo("BulidConnection AppBG:" + command);
                             _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.APPBACKGROUNG, _connectEnumType);
                         }
-                        else if (commond == Convert.ToInt32(AdWifiConnStatusCode.SCREENLIGHTEN).ToString())
+                        else if (command == Convert.ToInt32(AdWifiConnStatusCode.SCREENLIGHTEN).ToString())
                         {
-                            LogMessager.WriteInfo("BulidConnection ScreenLighten:" + commond);
+                            LogMessager.WriteInfo("BulidConnection ScreenLighten:" + command);
                             _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.SCREENLIGHTEN, _connectEnumType);
                         }
-                        else if (commond == Convert.ToInt32(AdWifiConnStatusCode.SCREENSHUT).ToString())
+                        else if (command == Convert.ToInt32(AdWifiConnStatusCode.SCREENSHUT).ToString())
                         {
-                            LogMessager.WriteInfo("BulidConnection ScreenShut:" + commond);
+                            LogMessager.WriteInfo("BulidConnection ScreenShut:" + command);
                             _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.SCREENSHUT, _connectEnumType);
                         }
                         else
                         {
-                            LogMessager.WriteInfo("BulidConnection Unknown Error:" + commond);
+                            LogMessager.WriteInfo("BulidConnection Unknown Error:" + command);
                         }
                     };
                     _cln.OnClose += (sender, e) =>
                     {
                         // Only code 1006, the abnormal closure with no close frame, is treated as
                         // an error. Normal closes are not reported here.
-                        if (e.Code == 1006)
+                        if (e.Code == (ushort)CloseStatusCode.Abnormal)
                         {
                             LogMessager.WriteInfo("OnClose Sync WebSocket error:" + e.Code);
                             _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.ERROR, _connectEnumType);
@@ -158,7 +156,7 @@ namespace HttpLib.WebSocketManager
                     // method then returns false.
                     _isKeepLoop = false;
                     LogMessager.WriteInfo("Bulid Wifi task connection exception:" + ex.Message);
-                    Console.WriteLine("Wifi Connect Exception:" + _clientAccessProgressUrl + " === DeviceName:" + _deviceInfo.DeviceName);
+                    Console.WriteLine("Wifi Connect Exception:" + _socketIp + " === DeviceName:" + _deviceInfo.DeviceName);
                     _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.ERROR, _connectEnumType);
                     RemoveConnectedWebSocket();
                 }
@@ -228,8 +226,8 @@ namespace HttpLib.WebSocketManager
         /// </summary>
         public void DisDeviceConnect()
         {
-            LogMessager.WriteInfo(string.Format("Send Disconnect:{0}====DeviceType:{1}", _clientAccessProgressUrl, _connectEnumType));
-            Console.WriteLine("Send Disconnect :" + _clientAccessProgressUrl + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
+            LogMessager.WriteInfo(string.Format("Send Disconnect:{0}====DeviceType:{1}", _socketIp, _connectEnumType));
+            Console.WriteLine("Send Disconnect :" + _socketIp + " === DeviceName:" + _deviceInfo.DeviceName + " ===DeviceType:" + _connectEnumType);
             _isRemoved = true;
             SendTaskRequest(Convert.ToInt32(AdWifiConnStatusCode.DISCONNECT).ToString());
             _connectStateAction?.Invoke(_deviceInfo, AdWifiConnStatusCode.DISCONNECT, _connectEnumType);
@@ -249,8 +247,7 @@ namespace HttpLib.WebSocketManager
             CloseConnect();
             if (_deviceInfo != null && !string.IsNullOrEmpty(_deviceInfo.IPAddressPort))
             {
-                string ipAdddress = _deviceInfo.IPAddressPort;
-                AdHttpConnectMsgQManager.getInstence().RemoveConnectedWebSocket(ipAdddress);
+                AdHttpConnectMsgQManager.getInstence().RemoveConnectedWebSocket(_deviceInfo.IPAddressPort);
             }
         }
         /// <summary>
@@ -279,7 +276,7 @@ namespace HttpLib.WebSocketManager
                     }
                     finally
                     {
-                        // Clears the field even if Close threw, so the next BulidConnection
+                        // Clears the field even if Close threw, so the next BuildConnection
                         // creates a fresh socket.
                         _cln = null;
                     }
@@ -297,8 +294,7 @@ namespace HttpLib.WebSocketManager
             // Clears the closed flag left over from an earlier close so the new sender loop does
             // not exit at once.
             isClosed = false;
-            var result = BulidConnection();
-            if (result)
+            if (BuildConnection())
             {
                 RequestTaskProgress();
                 MonitorConnect();
@@ -314,7 +310,7 @@ namespace HttpLib.WebSocketManager
         private void SendTaskRequest(string message)
         {
             // Safe to call from any thread. The event wakes the sender loop if it is waiting.
-            _runningIdQueue.Enqueue(message);
+            _messageQueue.Enqueue(message);
             _eventWait.Set();
         }
 
@@ -342,7 +338,7 @@ namespace HttpLib.WebSocketManager
                     // runs right after the wake to make the next WaitOne block again. A Set that
                     // lands between WaitOne and Reset is lost, but the queued message is still
                     // sent on the next pass because the loop checks the count first.
-                    if (_runningIdQueue.Count == 0)
+                    if (_messageQueue.Count == 0)
                     {
                         _eventWait.WaitOne();
                         _eventWait.Reset();
@@ -352,7 +348,7 @@ namespace HttpLib.WebSocketManager
                         string message;
                         if (_cln != null && _cln.ReadyState == WebSocketState.Open)
                         {
-                            if (_runningIdQueue.TryDequeue(out message))
+                            if (_messageQueue.TryDequeue(out message))
                             {
                                 try
                                 {
