@@ -83,7 +83,7 @@ namespace AdHttpCommLibrary.Communicate
         {
             return "";
         }
-        public virtual string ImportDocument(object importObject,string importDirPath,bool isImpotyDevice = false)
+        public virtual string ImportDocument(object importObject,string importDirPath,bool isImportDevice = false)
         {
             return "";
         }
@@ -95,7 +95,7 @@ namespace AdHttpCommLibrary.Communicate
         {
             return "";
         }
-        public virtual string MoveFileOrFolder(HttpDocumentModel sourcePath, string dicPaht)
+        public virtual string MoveFileOrFolder(HttpDocumentModel sourcePath, string dirPath)
         {  
             return "";
         }
@@ -135,18 +135,18 @@ namespace AdHttpCommLibrary.Communicate
             }
         }
 
-        public void OnSingleTransferItemEvent(string ItemName)
+        public void OnSingleTransferItemEvent(string itemName)
         {
             if (SingleTransferItemEvent != null)
             {
-                SingleTransferItemEvent(ItemName);
+                SingleTransferItemEvent(itemName);
             }
         }
-        public void OnSingleTransferSuccessEvent(bool issucess, int successCount, int totalCount)
+        public void OnSingleTransferSuccessEvent(bool isSuccess, int successCount, int totalCount)
         {
             if (SingleTransferSuccessEvent != null)
             {
-                SingleTransferSuccessEvent(issucess, successCount, totalCount);
+                SingleTransferSuccessEvent(isSuccess, successCount, totalCount);
             }
         }
 
@@ -354,7 +354,7 @@ namespace AdHttpCommLibrary.Communicate
         }
 
 
-        int _dey = 0;
+        int _seedOffset = 0;
         /// <summary>
         /// 手工生成sessionid
         /// </summary>
@@ -363,28 +363,28 @@ namespace AdHttpCommLibrary.Communicate
         protected string GenerateSessionIdCode(int codeCount)
         {
             string strTemp = string.Empty;
-            // _dey is added so that calls within the same tick still get different seeds.
-            long dt = System.DateTime.Now.Ticks + _dey;
-            _dey++;
+            // _seedOffset is added so that calls within the same tick still get different seeds.
+            long dt = DateTime.Now.Ticks + _seedOffset;
+            _seedOffset++;
             // The shift count rises on every call, and C# masks a long shift to its low six bits,
             // so the count wraps every 64 calls.
-            Random rd = new Random((int)(dt & 0xffffffffL) | (int)(dt >> _dey));
+            Random rd = new Random((int)(dt & 0xffffffffL) | (int)(dt >> _seedOffset));
 
             for (int i = 0; i < codeCount; i++)
             {
                 char str;
-                int num = rd.Next();
+                int draw = rd.Next();
 
-                // Even draws give a digit and odd draws a letter; because num % 10 for an even num
+                // Even draws give a digit and odd draws a letter; because draw % 10 for an even draw
                 // is always even, only the digits 0, 2, 4, 6 and 8 can appear.
-                if (num % 2 == 0)
+                if (draw % 2 == 0)
                 {
-                    str = (char)('0' + (char)(num % 10));
+                    str = (char)('0' + draw % 10);
 
                 }
                 else
                 {
-                    str = (char)('A' + (char)(num % 26));
+                    str = (char)('A' + draw % 26);
                 }
 
                 strTemp += str.ToString();
@@ -422,8 +422,7 @@ namespace AdHttpCommLibrary.Communicate
             {
                 return url;
             }
-            string _url = System.Web.HttpUtility.UrlEncode(url);
-            return _url;
+            return System.Web.HttpUtility.UrlEncode(url);
         }
 
         /// <summary>
@@ -441,8 +440,7 @@ namespace AdHttpCommLibrary.Communicate
             {
                 if (item >= 0x4E00 && item <= 0x9FCB)
                 {
-                    String _url = System.Web.HttpUtility.UrlEncode(item.ToString());
-                    result += _url;
+                    result += System.Web.HttpUtility.UrlEncode(item.ToString());
                 }
                 else
                 {
@@ -456,7 +454,7 @@ namespace AdHttpCommLibrary.Communicate
         /// 判断设备是否连接
         /// </summary>
         /// <returns></returns>
-        protected bool DeviceIsDisConned() {
+        protected bool DeviceIsDisconnected() {
             // The device counts as disconnected once the device manager no longer finds an entry
             // for this IP and port.
             var device = CommonModelLibrary.Utility.DeviceManager.getInstence().FindDeviceByDeviceIPAddressPort(this._requestIP);

@@ -7,30 +7,26 @@ namespace AdHttpCommLibrary.Communicate
 {
     public class HttpSendActionToDevice
     {
-        public static void SendSwitchAPPSettingView(string _requestIP)
+        public static void SendSwitchAPPSettingView(string requestIP)
         {
 
-            BaseHttpCommunicate httpSMS = new HttpSMS(_requestIP);
+            BaseHttpCommunicate httpSMS = new HttpSMS(requestIP);
 
             try
             {
                 //http://TP_IP:8888/applications/permissions
-                string url = string.Format(AdHttpRequestURLManager.getInstence().requestPermissionSetURL, _requestIP);
+                string url = string.Format(AdHttpRequestURLManager.getInstence().requestPermissionSetURL, requestIP);
 
                 LogMessager.WriteInfo("SendSwitchAPPSettingView Start");
 
                 // 500 ms timeout and no retry; the reply is not checked, and errors are only
                 // logged.
-                string controlResult = httpSMS.RequestHttpData(url, 500, "POST", "", false);
+                httpSMS.RequestHttpData(url, 500, "POST", "", false);
             }
             catch (Exception ex)
             {
                 LogMessager.Write(string.Format("SendSwitchAPPSettingView Exception:{0}", ex.StackTrace), LogMessager.LogMessageType.ERROR);
 
-            }
-            finally
-            {
-                httpSMS = null;
             }
 
         }

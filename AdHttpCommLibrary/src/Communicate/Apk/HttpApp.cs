@@ -38,13 +38,13 @@ namespace AdHttpCommLibrary.Communicate.Apk
                 {
                     HttpDeleteApkTrack apkTrack = new HttpDeleteApkTrack();
                     apkTrack.packageName = packageName;
-                    string applicationDocumentListJson = ToolHelper.Serializa.SerializerHelper.SerializerObject(apkTrack);
+                    string requestData = ToolHelper.Serializa.SerializerHelper.SerializerObject(apkTrack);
 
                     ToolsHelper.SysLog.LogMessager.Write(string.Format("HttpApk Delete:{0}", packageName), ToolsHelper.SysLog.LogMessager.LogMessageType.Normal);
 
                     string deleteApkURL = string.Format(AdHttpRequestURLManager.getInstence().requestApkDelURL, _requestIP);
 
-                    string respString = RequestHttpData(deleteApkURL, 10000, "POST", applicationDocumentListJson, true);
+                    string respString = RequestHttpData(deleteApkURL, 10000, "POST", requestData, true);
 
                     HttpDeleteApkResultTrack apkTracks = ToolHelper.Serializa.SerializerHelper.DeserializeObject<HttpDeleteApkResultTrack>
                         (respString);
@@ -101,11 +101,7 @@ namespace AdHttpCommLibrary.Communicate.Apk
         {
             try
             {
-                List<HttpAppModel> exportData = null;
-                if (exportObject is List<HttpAppModel>)
-                {
-                    exportData = exportObject as List<HttpAppModel>;
-                }
+                List<HttpAppModel> exportData = exportObject as List<HttpAppModel>;
 
                 if (exportData == null || exportData.Count == 0)
                 {
@@ -199,13 +195,11 @@ namespace AdHttpCommLibrary.Communicate.Apk
 
             int start = 0;
             int count = 200;
-            int queryStart;
             HttpAppRoot appRoot;
 
             do
             {
-                queryStart = start;
-                appRoot = this.QueryList<HttpAppRoot>(null, queryStart, count);
+                appRoot = this.QueryList<HttpAppRoot>(null, start, count);
                 // A failed or empty page stops paging and returns what has been gathered so far,
                 // so a network error gives a partial list rather than an exception.
                 if (appRoot == null || appRoot.list == null)
@@ -232,24 +226,24 @@ namespace AdHttpCommLibrary.Communicate.Apk
         {
             try
             {
-                HttpRequestApkTrack documentTrack = new HttpRequestApkTrack();
-                documentTrack.start = start;
-                documentTrack.count = count;
-                string applicationDocumentListJson = ToolHelper.Serializa.SerializerHelper.SerializerObject(documentTrack);
-                ToolsHelper.SysLog.LogMessager.Write(string.Format("HttpApk requestData:{0}", applicationDocumentListJson), ToolsHelper.SysLog.LogMessager.LogMessageType.Normal);
+                HttpRequestApkTrack requestTrack = new HttpRequestApkTrack();
+                requestTrack.start = start;
+                requestTrack.count = count;
+                string requestData = ToolHelper.Serializa.SerializerHelper.SerializerObject(requestTrack);
+                ToolsHelper.SysLog.LogMessager.Write(string.Format("HttpApk requestData:{0}", requestData), ToolsHelper.SysLog.LogMessager.LogMessageType.Normal);
 
                 string apkListURL = string.Format(AdHttpRequestURLManager.getInstence().requestApkListURL,
                 _requestIP);
 
                 // Uses a 50-second timeout against 10 seconds elsewhere, since a page of up to 200
                 // apps can take longer to answer.
-                string respString = RequestHttpData(apkListURL, 50000, "POST", applicationDocumentListJson, true);
+                string respString = RequestHttpData(apkListURL, 50000, "POST", requestData, true);
                 if (respString == null) return default(T);
-                HttpAppRoot applicationDocumentRoot = ToolHelper.Serializa.SerializerHelper.DeserializeObject<HttpAppRoot>
+                HttpAppRoot responseRoot = ToolHelper.Serializa.SerializerHelper.DeserializeObject<HttpAppRoot>
                     (respString);
                 // T must be HttpAppRoot for the same reason. Any other type throws, which the
                 // catch turns into default(T).
-                return applicationDocumentRoot == null ? default(T) : (T)Convert.ChangeType(applicationDocumentRoot, typeof(T));
+                return responseRoot == null ? default(T) : (T)Convert.ChangeType(responseRoot, typeof(T));
             }
             catch (Exception ex)
             {

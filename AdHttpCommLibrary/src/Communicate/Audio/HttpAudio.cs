@@ -24,14 +24,14 @@ namespace AdHttpCommLibrary.Communicate.Audio
         /// <returns>最后一次删除请求的返回数据</returns>
         public override string Delete(object deleteObject)
         {
-            List<AdHttpCommLibrary.Model.HttpAudioModel> audioModelList = null;
-            if (!(deleteObject is List<AdHttpCommLibrary.Model.HttpAudioModel>))
+            List<HttpAudioModel> audioModelList = null;
+            if (!(deleteObject is List<HttpAudioModel>))
             {
                 LogMessager.Write(string.Format("delete audiolist deleteObject is NULL"), LogMessager.LogMessageType.ERROR);
                 return "";
             }
             string jsonStr = "";
-            audioModelList = deleteObject as List<AdHttpCommLibrary.Model.HttpAudioModel>;
+            audioModelList = deleteObject as List<HttpAudioModel>;
             try
             {
                 List<HttpAudioDeleteItemTrack> audioDeleteItemList = new List<HttpAudioDeleteItemTrack>();
@@ -42,7 +42,7 @@ namespace AdHttpCommLibrary.Communicate.Audio
                     audioDeleteItemList.Add(requestAudioItem);
                 }
                //一次请求最大支持请求100 首歌曲删除  
-                var totalIndex = 0;
+                var deletedCount = 0;
                 int requestStep = 100;
                 // Splits the ids into ceil(n/100) batches; for example 250 ids give 2 full batches
                 // plus 1 of 50, making 3 requests.
@@ -53,17 +53,17 @@ namespace AdHttpCommLibrary.Communicate.Audio
                 for (int i=0;i< requestCountMax;i++)
                 {
                     HttpAudioDeleteTrack trackRoot =new HttpAudioDeleteTrack();
-                    List<HttpAudioDeleteItemTrack> audioDeleteItemListCurre=new List<HttpAudioDeleteItemTrack>();
+                    List<HttpAudioDeleteItemTrack> batchItems;
                     // Only the last batch uses the remainder size; when n is an exact multiple of
                     // 100 every batch takes 100.
                     if (i == (requestCountMax - 1) && remainder > 0)
                     {
-                        audioDeleteItemListCurre = audioDeleteItemList.GetRange(requestStep * i, remainder);
+                        batchItems = audioDeleteItemList.GetRange(requestStep * i, remainder);
                     }
                     else {
-                        audioDeleteItemListCurre = audioDeleteItemList.GetRange(requestStep * i, requestStep);
+                        batchItems = audioDeleteItemList.GetRange(requestStep * i, requestStep);
                     }
-                    trackRoot.delAudioData = audioDeleteItemListCurre;
+                    trackRoot.delAudioData = batchItems;
                     string requestData = SerializerHelper.SerializerObject(trackRoot);
                     // An empty serialization aborts the remaining batches without the final
                     // success event, although earlier batches are already deleted.
@@ -84,11 +84,9 @@ namespace AdHttpCommLibrary.Communicate.Audio
                     }
                     // A batch whose reply does not parse adds nothing to the success count, and
                     // the loop continues with the next batch.
-                    totalIndex += (delAudioResult == null ? 0 : delAudioResult.Count);
+                    deletedCount += (delAudioResult == null ? 0 : delAudioResult.Count);
                 }
-                int succdCount = totalIndex;
-                int totalAudioListCount = audioDeleteItemList.Count;
-                OnSingleTransferSuccessEvent(true, succdCount, totalAudioListCount);
+                OnSingleTransferSuccessEvent(true, deletedCount, audioDeleteItemList.Count);
             }
             catch (Exception ex)
             {
@@ -115,11 +113,7 @@ namespace AdHttpCommLibrary.Communicate.Audio
         {
             try
             {
-                List<AdHttpCommLibrary.Model.HttpAudioModel> audioModelList = null;
-                if (exportObject is List<AdHttpCommLibrary.Model.HttpAudioModel>)
-                {
-                    audioModelList = exportObject as List<AdHttpCommLibrary.Model.HttpAudioModel>;
-                }
+                List<HttpAudioModel> audioModelList = exportObject as List<HttpAudioModel>;
                 // Wrong-typed, null or empty input returns an empty string without starting a
                 // transfer.
                 if (audioModelList == null || audioModelList.Count == 0 )
@@ -128,7 +122,7 @@ namespace AdHttpCommLibrary.Communicate.Audio
                     return "";
                 }
                 List<ExportRequestEntity> entityList = new List<ExportRequestEntity>();
-                foreach (AdHttpCommLibrary.Model.HttpAudioModel audio in audioModelList)
+                foreach (HttpAudioModel audio in audioModelList)
                 {
                     ExportRequestEntity expEntity = new ExportRequestEntity();
                     expEntity.fileName = audio.displayName;
@@ -168,27 +162,27 @@ namespace AdHttpCommLibrary.Communicate.Audio
                 
                 foreach (string sourceUrl in importList)
                 {
-                    ImportRequestEntity expEntity = new ImportRequestEntity();
-                    expEntity.requestUrl = url;
-                    expEntity.ip = _requestIP;
-                    expEntity.sourceUrl = sourceUrl;
+                    ImportRequestEntity importEntity = new ImportRequestEntity();
+                    importEntity.requestUrl = url;
+                    importEntity.ip = _requestIP;
+                    importEntity.sourceUrl = sourceUrl;
                     FileInfo fileInfo = new FileInfo(sourceUrl);
                     string fileName = fileInfo.Name;
                     string size = fileInfo.Length.ToString();
 
                     // Every file gets its own generated session id and is uploaded into the same
                     // fixed album id.
-                    expEntity.attributes.Add("sessionId", GenerateSessionIdCode(7));
-                    expEntity.attributes.Add("albumId", "phonetransfer_audio_albumId");
+                    importEntity.attributes.Add("sessionId", GenerateSessionIdCode(7));
+                    importEntity.attributes.Add("albumId", "phonetransfer_audio_albumId");
                     // The file name is URL-encoded because it is sent as a request attribute; the
                     // size is the byte length in decimal.
-                    expEntity.attributes.Add("fileName", RequestUrlEncode(fileName));
-                    expEntity.attributes.Add("size", size);
+                    importEntity.attributes.Add("fileName", RequestUrlEncode(fileName));
+                    importEntity.attributes.Add("size", size);
 
-                    entityList.Add(expEntity);
+                    entityList.Add(importEntity);
                 }
                 LogMessager.Write(string.Format("HttpAudio Start Import"),LogMessager.LogMessageType.INFO);
-                return ImportHttpData(entityList).ToString();
+                return ImportHttpData(entityList);
             }
             catch (Exception ex)
             {
@@ -204,18 +198,17 @@ namespace AdHttpCommLibrary.Communicate.Audio
         {
             try
             {
-                List<HttpAudioModel> audioPhotos = new List<HttpAudioModel>();
+                List<HttpAudioModel> audioList = new List<HttpAudioModel>();
                 int startIndex = 0;
                 int count = 100;
                 do
                 {
-                    var currentStart = startIndex;
-                    var page = QueryList<HttpAudioRoot>(null, currentStart, count);
+                    var page = QueryList<HttpAudioRoot>(null, startIndex, count);
                     if (page == null || page.list == null) { break; }
                     startIndex = page.start;
-                    page.list.ForEach(p => { audioPhotos.Add(p); });
+                    page.list.ForEach(p => { audioList.Add(p); });
                 } while (startIndex != -1);
-                return (T)Convert.ChangeType(audioPhotos, typeof(T));
+                return (T)Convert.ChangeType(audioList, typeof(T));
             }
             catch (Exception)
             {
@@ -287,8 +280,8 @@ namespace AdHttpCommLibrary.Communicate.Audio
             byte[] audioArtWork = null;
             try
             {
-                var url1 = string.Format(AdHttpRequestURLManager.getInstence().requestAudioThumbnailURL, _requestIP, audio.thumbnailUrl);
-                audioArtWork = RequestHttpByteData(url1, 10000, "Get", "");
+                var url = string.Format(AdHttpRequestURLManager.getInstence().requestAudioThumbnailURL, _requestIP, audio.thumbnailUrl);
+                audioArtWork = RequestHttpByteData(url, 10000, "Get", "");
             }
             catch (Exception ex)
             {

@@ -87,7 +87,7 @@ namespace AdHttpCommLibrary.Communicate.Calendar
                     OnSingleTransferItemEvent(calendar.title);
                     // Once skipping is set or the device drops, each remaining event is recorded
                     // as failed without a request, and progress is not advanced for it.
-                    if (IsSkip || DeviceIsDisConned())
+                    if (IsSkip || DeviceIsDisconnected())
                     {
                         ResultDataManager.getInstence().AddFailedToCollection(calendar.title);
                     }
@@ -136,8 +136,7 @@ namespace AdHttpCommLibrary.Communicate.Calendar
             int count = 200;
             do
             {
-                var currentStart = startIndex;
-                var page = QueryList<HttpCalendarRoot>(null, currentStart, count);
+                var page = QueryList<HttpCalendarRoot>(null, startIndex, count);
                 // A failed or empty page stops paging, and whatever was collected so far is still
                 // returned.
                 if (page == null || page.list == null)
@@ -173,8 +172,7 @@ namespace AdHttpCommLibrary.Communicate.Calendar
                 if (string.IsNullOrEmpty(requestData)){LogMessager.Write(string.Format("HttpCalendar requestData is NULL"),LogMessager.LogMessageType.ERROR);return default(T);}
                 LogMessager.Write(string.Format("Start HttpCalendar requestCalendarListURL count:{0}", count), LogMessager.LogMessageType.ERROR);
                 var url = string.Format(AdHttpRequestURLManager.getInstence().requestCalendarListURL, _requestIP);
-                HttpCalendarRoot respData = null;
-                respData = SerializerHelper.DeserializeObject<HttpCalendarRoot>(RequestHttpData(url, 10000, "POST", requestData));
+                HttpCalendarRoot respData = SerializerHelper.DeserializeObject<HttpCalendarRoot>(RequestHttpData(url, 10000, "POST", requestData));
                 // Each calendar costs one extra request to fetch its events, so a page of 200
                 // calendars means 201 requests.
                 if (respData != null && respData.list != null)
@@ -182,8 +180,7 @@ namespace AdHttpCommLibrary.Communicate.Calendar
                     foreach (var item in respData.list)
                     {
                         // A calendar whose event fetch fails is left with a null event list.
-                        var list = GetHttpCalendarEvent(item.id);
-                        item.calendarEventList = list;
+                        item.calendarEventList = GetHttpCalendarEvent(item.id);
                     }
                 }
                 return (T)Convert.ChangeType(respData, typeof(T));

@@ -56,9 +56,9 @@ namespace AdHttpCommLibrary.Communicate.Calllog
                     SerializerHelper.DeserializeObject<List<string>>(response);
 
                 // An unparseable reply counts as 0 deleted but is still reported with true.
-                int Success = deleteList == null ? 0 : deleteList.Count;
-                int Total = deleteObj.delCalllog.Count;
-                OnSingleTransferSuccessEvent(true, Success, Total);
+                int success = deleteList == null ? 0 : deleteList.Count;
+                int total = deleteObj.delCalllog.Count;
+                OnSingleTransferSuccessEvent(true, success, total);
             }
             catch (Exception ex)
             {
@@ -105,7 +105,7 @@ namespace AdHttpCommLibrary.Communicate.Calllog
                     // The item event is raised before the skip check, so skipped entries are still
                     // announced; no progress percentage is reported for call logs.
                     OnSingleTransferItemEvent(fileName); 
-                    if (IsSkip || DeviceIsDisConned())
+                    if (IsSkip || DeviceIsDisconnected())
                     {
                         // Skips and failures are recorded by cachedname, which may be empty even
                         // when the displayed label fell back to the number.
@@ -157,28 +157,27 @@ namespace AdHttpCommLibrary.Communicate.Calllog
         {
             try
             {
-                List<HttpCallLogModel> contactList = new List<HttpCallLogModel>();
-                int count = 0;
-                int start = 200;
+                List<HttpCallLogModel> callLogList = new List<HttpCallLogModel>();
+                int start = 0;
+                int count = 200;
 
-                HttpCallLogRoot contactRoot = null;
+                HttpCallLogRoot callLogRoot = null;
                 do
                 {
-                    int startCount = count;
-                    contactRoot = QueryList<HttpCallLogRoot>(null, startCount, start);
+                    callLogRoot = QueryList<HttpCallLogRoot>(null, start, count);
                     // A failed page ends the loop and keeps the entries gathered so far.
-                    if (contactRoot == null || contactRoot.list == null)
+                    if (callLogRoot == null || callLogRoot.list == null)
                     {
                         break;
                     }
-                    count = contactRoot.start;
-                    contactRoot.list.ForEach(p =>
+                    start = callLogRoot.start;
+                    callLogRoot.list.ForEach(p =>
                     {
-                        contactList.Add(p);
+                        callLogList.Add(p);
                     });
                    
-                } while (contactRoot.start != -1);
-                return (T)Convert.ChangeType(contactList, typeof(T));
+                } while (callLogRoot.start != -1);
+                return (T)Convert.ChangeType(callLogList, typeof(T));
             }
             catch (Exception)
             {

@@ -69,12 +69,12 @@ namespace AdHttpCommLibrary.Communicate.Contact
                     }
                 }
                 
-                // Success and Total can differ: sending 10 ids and getting 7 back reports 7 of 10.
+                // success and total can differ: sending 10 ids and getting 7 back reports 7 of 10.
                 // An unparseable reply counts as 0 deleted, but the event is still raised with
                 // true.
-                int Success = deleteList == null ? 0 : deleteList.Count;
-                int Total = deleteObj.delContact.Count;
-                OnSingleTransferSuccessEvent(true, Success, Total);
+                int success = deleteList == null ? 0 : deleteList.Count;
+                int total = deleteObj.delContact.Count;
+                OnSingleTransferSuccessEvent(true, success, total);
             }
             catch (Exception ex)
             {
@@ -127,7 +127,7 @@ namespace AdHttpCommLibrary.Communicate.Contact
                     }
                     // Skipped contacts are recorded and not counted in index, so progress never
                     // reaches 100 when any are skipped.
-                    if (IsSkip || DeviceIsDisConned())
+                    if (IsSkip || DeviceIsDisconnected())
                     {
                         ResultDataManager.getInstence().AddSkipToCollection(httpContactModel.displayname == null ? fileName : httpContactModel.displayname.value);
                         continue;
@@ -177,23 +177,22 @@ namespace AdHttpCommLibrary.Communicate.Contact
             try
             {
                 List<HttpContactModel> contactList = new List<HttpContactModel>();
-                int count = 0;
-                int start = 100;
+                int start = 0;
+                int count = 100;
 
                 HttpContactRoot contactRoot = null;
                 do
                 {
                     // The next offset is taken from the server's start field, not computed
                     // locally; the server signals the last page with start == -1.
-                    int startCount = count;
-                    contactRoot = QueryList<HttpContactRoot>(null, startCount, start);
+                    contactRoot = QueryList<HttpContactRoot>(null, start, count);
                     // A failed or empty page ends the loop and returns whatever was collected so
                     // far rather than failing.
                     if(contactRoot == null || contactRoot.list == null)
                     {
                         break;
                     }
-                    count = contactRoot.start;
+                    start = contactRoot.start;
                     contactRoot.list.ForEach(p => {
                         contactList.Add(p);
                     });
@@ -240,9 +239,7 @@ namespace AdHttpCommLibrary.Communicate.Contact
                 string requestUrl =
                     string.Format(AdHttpRequestURLManager.getInstence().requestContactListURL, _requestIP);
 
-                HttpContactRoot httpContactRoot = null;
-              
-                httpContactRoot = SerializerHelper.
+                HttpContactRoot httpContactRoot = SerializerHelper.
                     DeserializeObject<HttpContactRoot>
                     (RequestHttpData(requestUrl, 50000, "POST", requestData));
                 if(httpContactRoot != null && httpContactRoot.list != null)
@@ -310,7 +307,7 @@ namespace AdHttpCommLibrary.Communicate.Contact
             {
                 contactImgName = "";
              
-                List<ImportRequestEntity> importInefoList
+                List<ImportRequestEntity> importList
                     = new List<ImportRequestEntity>();
                 string requestUrl = string.Format(AdHttpRequestURLManager.getInstence().requestFileUploadURL, _requestIP);
                 ImportRequestEntity importEntity = new ImportRequestEntity();
@@ -329,10 +326,10 @@ namespace AdHttpCommLibrary.Communicate.Contact
                 importEntity.attributes.Add("sessionId", GenerateSessionIdCode(7));
                 importEntity.attributes.Add("size", fileSize);
 
-                importInefoList.Add(importEntity);
+                importList.Add(importEntity);
 
                 var entity = SerializerHelper.DeserializeObject<HttpDocumentModel>
-                    (ImportHttpData(importInefoList).ToString());
+                    (ImportHttpData(importList));
                 if (entity != null)
                 {
                     response = "0000";

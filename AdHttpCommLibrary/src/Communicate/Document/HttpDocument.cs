@@ -26,7 +26,7 @@ namespace AdHttpCommLibrary.Communicate.Document
         /// Reused across calls to Export, so two exports on the same instance at once would share
         /// this list.
         /// </summary>
-        List<HttpLib.ExportRequestEntity> _downloadList = new List<HttpLib.ExportRequestEntity>();
+        List<ExportRequestEntity> _downloadList = new List<ExportRequestEntity>();
         
         public HttpDocument(string ip) : base(ip)
         {
@@ -84,18 +84,18 @@ namespace AdHttpCommLibrary.Communicate.Document
             string result = "";
             try
             {
-                List<HttpDocumentModel> importList = null;
+                List<HttpDocumentModel> exportList = null;
                 if (exportObject is HttpDocumentModel)
                 {
                     HttpDocumentModel info = exportObject as HttpDocumentModel;
-                     importList = new List<HttpDocumentModel>();
-                    importList.Add(info);
+                     exportList = new List<HttpDocumentModel>();
+                    exportList.Add(info);
 
                 }else if(exportObject is List<HttpDocumentModel>)
                 {
-                    importList = exportObject as List<HttpDocumentModel>;
+                    exportList = exportObject as List<HttpDocumentModel>;
                 }
-                 if (importList == null || importList.Count == 0)
+                 if (exportList == null || exportList.Count == 0)
                 {
                     LogMessager.Write(string.Format("Export HttpDocument Failed:importFiles is NULL" ), LogMessager.LogMessageType.Error);
                     return result;
@@ -105,7 +105,7 @@ namespace AdHttpCommLibrary.Communicate.Document
                 _downloadList.Clear();
                 // Folders are expanded into their files first, so the whole tree is listed before
                 // any download starts.
-                CreateDownloadList(importList, targetPath);
+                CreateDownloadList(exportList, targetPath);
                 LogMessager.Write(string.Format("HttpDocument Export Start" ), LogMessager.LogMessageType.Normal);
                 
                 ExportHttpData(targetPath,_downloadList);
@@ -132,30 +132,29 @@ namespace AdHttpCommLibrary.Communicate.Document
             {
                 if (data.isFile)
                 {
-                    HttpLib.ExportRequestEntity entity = new HttpLib.ExportRequestEntity();
+                    ExportRequestEntity entity = new ExportRequestEntity();
                     // Display names are passed through CorrectFileName before being used as local
                     // names.
                     entity.fileName = ToolsHelper.Tool.Tools.CorrectFileName(data.displayName);
                     entity.fileSize = data.fileSize;
-                   string requestURl = string.Format(AdHttpRequestURLManager.getInstence().requestDownloadURL,_requestIP,data.downloadUrl);
-                    entity.requestUrl = requestURl;
+                    entity.requestUrl = string.Format(AdHttpRequestURLManager.getInstence().requestDownloadURL,_requestIP,data.downloadUrl);
                     entity.ip = _requestIP;
                     entity.exportUrl = targetPath;
                     _downloadList.Add(entity);
                 }
                 else
                 {
-                    List<HttpDocumentModel> root= new List<HttpDocumentModel>();
-                    int nStart = 0;
-                    int Count = 100;
+                    List<HttpDocumentModel> children= new List<HttpDocumentModel>();
+                    int start = 0;
+                    int count = 100;
                     HttpDocumentRoot  document;
                     // Reads the folder 100 entries per request; the offset advances by the page
                     // size, e.g. 0, 100, 200, until start is -1.
                     do
                     {
                         
-                        document = QueryList<HttpDocumentRoot>(data.filePath, nStart, Count);
-                        nStart += Count;
+                        document = QueryList<HttpDocumentRoot>(data.filePath, start, count);
+                        start += count;
                         // A failed page ends the listing, leaving that folder with only the
                         // entries already read.
                         if (document == null)
@@ -166,7 +165,7 @@ namespace AdHttpCommLibrary.Communicate.Document
                         {
                             document.list.ForEach(p =>
                             {
-                                root.Add(p);
+                                children.Add(p);
                             });
                         }
                        
@@ -175,9 +174,9 @@ namespace AdHttpCommLibrary.Communicate.Document
                       string exportPath = System.IO.Path.Combine(targetPath,pathName);
                     // Empty folders produce no downloads, so the local directory is created here
                     // to keep them in the copy.
-                    if (root.Count > 0)
+                    if (children.Count > 0)
                     {
-                        CreateDownloadList(root, exportPath);
+                        CreateDownloadList(children, exportPath);
                     }
                     else
                     {
@@ -241,26 +240,26 @@ namespace AdHttpCommLibrary.Communicate.Document
             try
             {
                 var result = new List<HttpDocumentModel>();
-                int nStart = 0;
+                int start = 0;
                 string requestURL = string.Format(AdHttpRequestURLManager.getInstence().requestFilelistURL,_requestIP);
                 while (true)
                 {
-                    var root = new AlbumRequestTrack();
-                    root.albumId = null;
-                    root.start = nStart;
-                    root.count = 100;
-                    var requestDataJson = SerializerHelper.SerializerObject(root);
-                    var docuemnt = RequestDocumentList(requestDataJson, requestURL, "POST");
-                    nStart += root.count;
-                    if (docuemnt == null)
+                    var requestTrack = new AlbumRequestTrack();
+                    requestTrack.albumId = null;
+                    requestTrack.start = start;
+                    requestTrack.count = 100;
+                    var requestDataJson = SerializerHelper.SerializerObject(requestTrack);
+                    var document = RequestDocumentList(requestDataJson, requestURL, "POST");
+                    start += requestTrack.count;
+                    if (document == null)
                     {
                         LogMessager.Write(string.Format("HttpDocument Get ERROR HttpDocumentRoot is NULL&result:{0}", result.Count) , LogMessager.LogMessageType.Error);
                         break;
                     }
-                    if (docuemnt.list != null)
-                        docuemnt.list.ForEach(p => { result.Add(p); });
+                    if (document.list != null)
+                        document.list.ForEach(p => { result.Add(p); });
                     // 如果返回为-1 标识循环结束了
-                    if (docuemnt.start == -1)
+                    if (document.start == -1)
                         break;
                 }
                 return (T)Convert.ChangeType(result, typeof(T));
@@ -286,12 +285,12 @@ namespace AdHttpCommLibrary.Communicate.Document
                 track.count = count;
                 var requestDataJson = SerializerHelper.SerializerObject(track);
                 string requestURL = string.Format(AdHttpRequestURLManager.getInstence().requestFilelistURL, _requestIP);
-                var docuemnt = RequestDocumentList(requestDataJson, requestURL, "POST");
-                if (docuemnt == null)
+                var document = RequestDocumentList(requestDataJson, requestURL, "POST");
+                if (document == null)
                 {
                     return default(T);
                 }
-                return (T)Convert.ChangeType(docuemnt, typeof(T));
+                return (T)Convert.ChangeType(document, typeof(T));
             }
             catch (Exception ex)
             {
@@ -346,7 +345,7 @@ namespace AdHttpCommLibrary.Communicate.Document
                     ))
                 {
                     LogMessager.Write(string.Format("SearchFile type noExist:{0}", type), LogMessager.LogMessageType.Error);
-                    return default(T); ;
+                    return default(T);
                 }
                 var track = new HttpSearchFileTrak();
                 track.type = type;
@@ -355,12 +354,12 @@ namespace AdHttpCommLibrary.Communicate.Document
                 track.count = count;
                 var requestDataJson = SerializerHelper.SerializerObject(track);
                 string requestURL = string.Format(AdHttpRequestURLManager.getInstence().requestFileSearchURL, _requestIP);
-                var docuemnt = RequestDocumentList(requestDataJson, requestURL, "POST");
-                if (docuemnt == null)
+                var document = RequestDocumentList(requestDataJson, requestURL, "POST");
+                if (document == null)
                 {
                     return default(T);
                 }
-                return (T)Convert.ChangeType(docuemnt, typeof(T));
+                return (T)Convert.ChangeType(document, typeof(T));
             }
             catch (Exception ex)
             {
@@ -401,13 +400,13 @@ namespace AdHttpCommLibrary.Communicate.Document
         /// Sends the same rename request body with the destination path; success is "0000" as in
         /// RenameFileOrFolder.
         /// </summary>
-        public override string MoveFileOrFolder(HttpDocumentModel sourcePath, string dicPaht)
+        public override string MoveFileOrFolder(HttpDocumentModel sourcePath, string dirPath)
         {
             string result = "";
             try
             {
                 var moveFile = new HttpFileRenameTrack();
-                moveFile.desPath = dicPaht;
+                moveFile.desPath = dirPath;
                 moveFile.oriPath =sourcePath.filePath;
                 var requestDataJson = SerializerHelper.SerializerObject(moveFile);
                 string requestURL = string.Format(AdHttpRequestURLManager.getInstence().requestFileMoveURL, _requestIP);
@@ -459,13 +458,13 @@ namespace AdHttpCommLibrary.Communicate.Document
         /// Creates the folder on the device first and uploads its contents only if that succeeded,
         /// so a failed folder skips its whole subtree.
         /// </summary>
-        public void CreateChildFolder(string importDirPath, string folderName,DirectoryInfo ParentInfo)
+        public void CreateChildFolder(string importDirPath, string folderName,DirectoryInfo parentInfo)
         {
             var newDocument = CreateFolder(importDirPath, folderName);
             if (newDocument!=null)
             {
                
-                DirectoryInfo[] children = ParentInfo.GetDirectories();
+                DirectoryInfo[] children = parentInfo.GetDirectories();
                 // 子文件夹
                 string desPath = importDirPath + "/" + folderName;
                 foreach (var item in children)
@@ -476,7 +475,7 @@ namespace AdHttpCommLibrary.Communicate.Document
                     CreateChildFolder(desPath, item.Name,item);
                 }
               // 文件
-              var files  = ParentInfo.GetFiles();
+              var files  = parentInfo.GetFiles();
                 foreach (var item in files)
                 {
                     // Each file is uploaded in its own batch, one request list per file.
@@ -512,7 +511,7 @@ namespace AdHttpCommLibrary.Communicate.Document
                 requestEntity.attributes.Add("size", fileSize);
                 requestEntityLst.Add(requestEntity);
             }
-            return ImportHttpData(requestEntityLst).ToString();
+            return ImportHttpData(requestEntityLst);
         }
     }
 }

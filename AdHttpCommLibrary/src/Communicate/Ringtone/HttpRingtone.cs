@@ -28,20 +28,16 @@ namespace AdHttpCommLibrary.Communicate.Ringtone
         {
             try
             {
-                List<HttpRingtoneModel> files = null;
-                if (exportObject is List<HttpRingtoneModel>)
-                {
-                    files = exportObject as List<HttpRingtoneModel>;
-                }
+                List<HttpRingtoneModel> files = exportObject as List<HttpRingtoneModel>;
                 if (files == null || files.Count == 0)
                 {
                     LogMessager.Write(string.Format("Export HttpRingtone Failed:importFiles is NULL"), LogMessager.LogMessageType.ERROR);
                     return "";
                 }
-                List<HttpLib.ExportRequestEntity> exportList = new List<HttpLib.ExportRequestEntity>();
+                List<ExportRequestEntity> exportList = new List<ExportRequestEntity>();
                 foreach (HttpRingtoneModel model in files)
                 {
-                    HttpLib.ExportRequestEntity downloadFile = new HttpLib.ExportRequestEntity();
+                    ExportRequestEntity downloadFile = new ExportRequestEntity();
 
                     downloadFile.fileName = model.displayName;
                     downloadFile.fileSize = model.size;
@@ -73,31 +69,29 @@ namespace AdHttpCommLibrary.Communicate.Ringtone
         {
             try
             {
-                List<HttpRingtoneModel> contactList = new List<HttpRingtoneModel>();
+                List<HttpRingtoneModel> ringtoneList = new List<HttpRingtoneModel>();
 
                 // 查询信息列表
                 int start = 0;
                 int count = 100;
 
-                int tmpStart;
                 do
                 {
-                    tmpStart = start;
-                    HttpRingtoneRoot record = QueryList<HttpRingtoneRoot>(null, tmpStart, count);
+                    HttpRingtoneRoot record = QueryList<HttpRingtoneRoot>(null, start, count);
                     if (record == null || record.list == null)
                     {
                         break;
                     }
                     start = record.start;
 
-                    record.list.ForEach(p => contactList.Add(p));
+                    record.list.ForEach(p => ringtoneList.Add(p));
 
                 }
-                while (true && start != -1);
+                while (start != -1);
 
                 // The cast succeeds only when T is List<HttpRingtoneModel>; otherwise the catch
                 // returns default(T).
-                return (T)Convert.ChangeType(contactList, typeof(T));
+                return (T)Convert.ChangeType(ringtoneList, typeof(T));
             }
             catch (Exception)
             {

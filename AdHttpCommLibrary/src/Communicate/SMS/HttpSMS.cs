@@ -158,13 +158,11 @@ namespace AdHttpCommLibrary.Communicate.SMS
                     LogMessager.Write(string.Format("Import {0} is NULL", typeof(HttpSMS).Name), LogMessager.LogMessageType.ERROR);
                     return result;
                 }
-                int importItemCount = 0;
-                int importTotalCount = 0;
                 foreach (HttpThreadsEntity thread in importList)
                 {
                     // Once skipping is requested or the device drops, every remaining thread is
                     // recorded as skipped rather than sent.
-                    if (IsSkip || DeviceIsDisConned())
+                    if (IsSkip || DeviceIsDisconnected())
                     {
                         ResultDataManager.getInstence().AddSkipToCollection(thread.threadsname);
                         continue;
@@ -182,7 +180,6 @@ namespace AdHttpCommLibrary.Communicate.SMS
                         result = "0000";
                         if (thread.smsList != null)
                         {
-                            importItemCount += thread.smsList.Count;
                             // Fires one success event per message, each reporting 1 of the
                             // thread's total, so progress advances message by message.
                             for (int i = 0; i < thread.smsList.Count; i++)
@@ -196,11 +193,6 @@ namespace AdHttpCommLibrary.Communicate.SMS
                         OnSingleTransferSuccessEvent(false, 0, 0);
                         ResultDataManager.getInstence().AddFailedToCollection(thread.threadsname, result);
                         continue;
-                    }
-                    // smsList != null 
-                    if( thread.smsList != null )
-                    {
-                        importTotalCount += thread.smsList.Count;
                     }
                 }
             }
@@ -224,11 +216,9 @@ namespace AdHttpCommLibrary.Communicate.SMS
                 // 查询信息列表
                 int start = 0;
                 int count = 1000;
-                int tmpStart;
                 do
                 {
-                    tmpStart = start;
-                    HttpThreadsRoot record = QueryList<HttpThreadsRoot>(null, tmpStart, count);
+                    HttpThreadsRoot record = QueryList<HttpThreadsRoot>(null, start, count);
                     if(record == null || record.list  == null)
                     {
                         break;
@@ -238,7 +228,7 @@ namespace AdHttpCommLibrary.Communicate.SMS
                     start = record.start;
                     record.list.ForEach(p => httpthreadList.Add(p));
                 }
-                while (true && start != -1);
+                while (start != -1);
                 // The cast succeeds only when T is List<HttpThreadsEntity>. Any other T throws and
                 // falls to default(T).
                 return (T)Convert.ChangeType(httpthreadList, typeof(List<HttpThreadsEntity>));
@@ -315,7 +305,7 @@ namespace AdHttpCommLibrary.Communicate.SMS
                     LogMessager.Write(string.Format("UploadSMSAtta is NULL"), LogMessager.LogMessageType.ERROR);
                     return "";
                 }
-                List<HttpLib.ImportRequestEntity> importList = new List<HttpLib.ImportRequestEntity>();
+                List<ImportRequestEntity> importList = new List<ImportRequestEntity>();
                 string mmsUrl = string.Format(AdHttpRequestURLManager.getInstence().requestSMSUploadURL, _requestIP);
                 string sessionId = "";
                 if (string.IsNullOrEmpty(model.id))
@@ -353,25 +343,22 @@ namespace AdHttpCommLibrary.Communicate.SMS
                     {
                         // The cast to int limits in-memory data to int.MaxValue bytes.
                         fileStream.Write(model._data, 0, (int)size);
-                        fileStream.Close();
                     }
                 }
-                HttpLib.ImportRequestEntity importReq = new ImportRequestEntity();
+                ImportRequestEntity importReq = new ImportRequestEntity();
                 importReq.requestUrl = mmsUrl;
                 importReq.ip = _requestIP;
                 importReq.sourceUrl = fileUrl;
                 fileName = sessionId ;
-                string size1 = size.ToString();
                 importReq.attributes.Add("fileType", "messageAttachMent");
                 // This session attribute uses a fresh id, separate from the one sent as fileName
                 // and returned in fileName.
                 importReq.attributes.Add("sessionId", GenerateSessionIdCode(7));
                 // fileName
                 importReq.attributes.Add("fileName", RequestUrlEncode(sessionId));
-                importReq.attributes.Add("size", size1);
+                importReq.attributes.Add("size", size.ToString());
                 importList.Add(importReq);
-                string _result = ImportHttpData(importList).ToString();
-                if (SerializerHelper.DeserializeObject<HttpDocumentModel>(_result) != null)
+                if (SerializerHelper.DeserializeObject<HttpDocumentModel>(ImportHttpData(importList)) != null)
                 {
                     result = "0000";
                 }

@@ -33,8 +33,8 @@ namespace AdHttpCommLibrary.Communicate.Video
             try
             {
 
-                string videoAblumResult = RequestHttpData(requestURL, 1000 * 10, "POST", "", true);
-                resultVideoAlbumList = SerializerHelper.DeserializeObject<List<HttpVideoAlbumModel>>(videoAblumResult);
+                string videoAlbumResult = RequestHttpData(requestURL, 1000 * 10, "POST", "", true);
+                resultVideoAlbumList = SerializerHelper.DeserializeObject<List<HttpVideoAlbumModel>>(videoAlbumResult);
                 if (resultVideoAlbumList != null)
                 {
                     LogMessager.WriteInfo("Query Video videoalbumlist:" + resultVideoAlbumList.Count);
@@ -61,7 +61,7 @@ namespace AdHttpCommLibrary.Communicate.Video
                     " start{1} == count{2}", albumId, start, count), LogMessager.LogMessageType.ERROR);
                 return default(T);
             }
-            List<HttpVideoModel> resulVideoList = null;
+            List<HttpVideoModel> resultVideoList = null;
             AlbumRequestTrack requestEntity = new AlbumRequestTrack();
             requestEntity.albumId = albumId;
             requestEntity.start = start;
@@ -86,7 +86,7 @@ namespace AdHttpCommLibrary.Communicate.Video
                 HttpVideoModelList result = SerializerHelper.DeserializeObject<HttpVideoModelList>(videoListResult);
                 if (result != null && result.list != null)
                 {
-                    resulVideoList = result.list;
+                    resultVideoList = result.list;
                     LogMessager.WriteInfo("Query Video VideoList:" + result.list.Count);
 
                 }
@@ -97,18 +97,14 @@ namespace AdHttpCommLibrary.Communicate.Video
 
             }
 
-            return (T)Convert.ChangeType(resulVideoList, typeof(T));
+            return (T)Convert.ChangeType(resultVideoList, typeof(T));
         }
 
         public override string Export(string targetPath, object exportObject)
         {
             try
             {
-                List<HttpVideoModel> exportFiles = null;
-                if (exportObject is List<HttpVideoModel>)
-                {
-                    exportFiles = exportObject as List<HttpVideoModel>;
-                }
+                List<HttpVideoModel> exportFiles = exportObject as List<HttpVideoModel>;
                 if (exportFiles == null || exportFiles.Count == 0)
                 {
                     LogMessager.Write(string.Format("Export HttpVideo Failed:importFiles is NULL"), LogMessager.LogMessageType.ERROR);
@@ -218,7 +214,7 @@ namespace AdHttpCommLibrary.Communicate.Video
 
                 }
 
-                return ImportHttpData(httpImports).ToString();
+                return ImportHttpData(httpImports);
             }
             catch (Exception ex)
             {
@@ -246,9 +242,9 @@ namespace AdHttpCommLibrary.Communicate.Video
                 List<HttpDeleteVideoModel> deleteVideoList = new List<HttpDeleteVideoModel>();
                 foreach (HttpVideoModel item in videoList)
                 {
-                    HttpDeleteVideoModel temp = new HttpDeleteVideoModel();
-                    temp.id = item.id;
-                    deleteVideoList.Add(temp);
+                    HttpDeleteVideoModel deleteItem = new HttpDeleteVideoModel();
+                    deleteItem.id = item.id;
+                    deleteVideoList.Add(deleteItem);
                 }
                 #region 删除分组
                 // Ids are sent in groups of at most 100; for example 250 videos make three
@@ -264,16 +260,16 @@ namespace AdHttpCommLibrary.Communicate.Video
                 for (int i = 0; i < groupCount; i++)
                 {
                     HttpDeleteVideoList deleteRequest = new HttpDeleteVideoList();
-                    List<HttpDeleteVideoModel> temp = new List<HttpDeleteVideoModel>();
+                    List<HttpDeleteVideoModel> batch;
                     if (i == groupCount - 1 && leftCount > 0)
                     {
-                        temp = deleteVideoList.GetRange(dataGroupCount * i, leftCount);
+                        batch = deleteVideoList.GetRange(dataGroupCount * i, leftCount);
                     }
                     else
                     {
-                        temp = deleteVideoList.GetRange(dataGroupCount * i, dataGroupCount);
+                        batch = deleteVideoList.GetRange(dataGroupCount * i, dataGroupCount);
                     }
-                    deleteRequest.delVideoData = temp;
+                    deleteRequest.delVideoData = batch;
                     string requestData = SerializerHelper.SerializerObject(deleteRequest);
                     if (string.IsNullOrEmpty(requestData))
                     {

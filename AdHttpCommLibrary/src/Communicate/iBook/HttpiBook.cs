@@ -151,7 +151,7 @@ namespace AdHttpCommLibrary.Communicate.iBook
                     requestEntity.attributes.Add("size", fileSize);
                     requestEntityLst.Add(requestEntity);
                 }
-                return ImportHttpData(requestEntityLst).ToString();
+                return ImportHttpData(requestEntityLst);
             }
             catch (Exception ex)
             {
@@ -175,9 +175,7 @@ namespace AdHttpCommLibrary.Communicate.iBook
                 {
                     // The next page starts at the start value returned by the previous response,
                     // not at a local offset.
-                    int sCount = start;
-                    int doCount = 100;
-                    var root = doc.SearchFile<HttpDocumentRoot>("book", sCount, doCount);
+                    var root = doc.SearchFile<HttpDocumentRoot>("book", start, 100);
                     // A null page ends the loop and keeps whatever was collected so far.
                     if (root == null)
                     {
