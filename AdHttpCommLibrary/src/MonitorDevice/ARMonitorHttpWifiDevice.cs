@@ -81,7 +81,7 @@ namespace AdHttpCommLibrary.MonitorDevice
         /// Null means "no valid QR". The poll clears it when it ends or is cancelled, so the next
         /// RequestQuickMarkData fetches a fresh code.
         /// </summary>
-        private byte[] _qR_Coder;
+        private byte[] _qrCoder;
 
         private bool IsMonitorResult
         {
@@ -151,7 +151,7 @@ namespace AdHttpCommLibrary.MonitorDevice
             {
                 int i = 0;
 
-                while (_qR_Coder == null)
+                while (_qrCoder == null)
                 {
                     SwitchQR();
                     // SwitchQR runs five times at most (i goes 1 to 5) and it stops as soon as a
@@ -163,7 +163,7 @@ namespace AdHttpCommLibrary.MonitorDevice
                         break;
                     }
 
-                    if (_qR_Coder != null)
+                    if (_qrCoder != null)
                     {
                         break;
                     }
@@ -171,7 +171,7 @@ namespace AdHttpCommLibrary.MonitorDevice
             }
                 // Read outside the lock, so a poll that ends right then can clear the code and
                 // this returns null. Null also comes back after five failed fetches.
-                return _qR_Coder;
+                return _qrCoder;
 
         }
 
@@ -181,7 +181,7 @@ namespace AdHttpCommLibrary.MonitorDevice
             AdWifiQuickMarkTrack quickMarkTrack = RequestQuickMark();
             if (quickMarkTrack != null)
             {
-                _qR_Coder = quickMarkTrack.QR_Coder;
+                _qrCoder = quickMarkTrack.QR_Coder;
             }
         }
 
@@ -203,8 +203,8 @@ namespace AdHttpCommLibrary.MonitorDevice
             HttpResponse response = httpReq.GetHttpResponse("");
             if (response != null)
             {
-                // ResponseCode is compared as a string, so it is matched against the enum names
-                // such as "OK" and "Unauthorized", and against the literal "422".
+                // ResponseCode is the status name, so it is matched against the enum names such as
+                // "OK", "Unauthorized" and "UnprocessableEntity" (422).
                 if (response.ResponseCode == HttpStatusCode.OK.ToString())
                 {
                     adWifiQuickMarkTrack = SerializerHelper.DeserializeObject<AdWifiQuickMarkTrack>(response.ResponseBody);
@@ -220,7 +220,7 @@ namespace AdHttpCommLibrary.MonitorDevice
                 {
                     LogMessager.Write("RequestQuickMark Permission Denied :" + response.ResponseCode); //权限拒绝
                 }
-                else if (response.ResponseCode == "422")//422
+                else if (response.ResponseCode == HttpStatusCode.UnprocessableEntity.ToString())
                 {
                     LogMessager.Write("RequestQuickMark Argument Error :" + response.ResponseCode);//参数错误
                 }
@@ -275,7 +275,7 @@ namespace AdHttpCommLibrary.MonitorDevice
             return res;
         }
 
-        private void MonitorData(string qTrack)
+        private void MonitorData(string token)
         {
             // Cancel raises each registration at once. The old poll's callback then clears the QR
             // and fires the invalid event, which may hit the code just stored by the caller.
@@ -307,16 +307,16 @@ namespace AdHttpCommLibrary.MonitorDevice
                     AndroidHttpWifiResponseTrack trackResponse = null;
                     do
                     {
-                        HttpReqNetClient httpReqColient = new HttpReqNetClient(string.Format(AdHttpRequestURLManager.getInstence().requestWIFIURL, qTrack), "GET");
-                        httpReqColient.ContentType("application/json");
-                        httpReqColient.AddHead("access-control-allow-origin", "*");
-                        httpReqColient.AddHead("Cache-Control", "no-cache, private");
-                        if (httpReqColient == null)
+                        HttpReqNetClient httpReqClient = new HttpReqNetClient(string.Format(AdHttpRequestURLManager.getInstence().requestWIFIURL, token), "GET");
+                        httpReqClient.ContentType("application/json");
+                        httpReqClient.AddHead("access-control-allow-origin", "*");
+                        httpReqClient.AddHead("Cache-Control", "no-cache, private");
+                        if (httpReqClient == null)
                         {
                             LogMessager.Write("MonitorData httpReq is NULL");
                             break;
                         }
-                        HttpResponse httpResponse = httpReqColient.GetHttpResponse("");
+                        HttpResponse httpResponse = httpReqClient.GetHttpResponse("");
                         if (httpResponse != null)
                         {
                             if (httpResponse.ResponseCode == HttpStatusCode.OK.ToString())
@@ -446,7 +446,7 @@ namespace AdHttpCommLibrary.MonitorDevice
             // fetch loop.
             lock (_qrLock)
             {
-                _qR_Coder = null;
+                _qrCoder = null;
             }
         }
 
@@ -580,24 +580,23 @@ namespace AdHttpCommLibrary.MonitorDevice
                 HttpReqNetClientExtend httpReqNetClientExtend = new HttpReqNetClientExtend();
                 string strUrl = string.Format(AdHttpRequestURLManager.getInstence().requestDeviceInfoURL, track.IPAddressPort);
                 string result = httpReqNetClientExtend.RequestHttpData(strUrl, 10000);
-                AdHttpRequestDeviceInfoTrack _deviceInfo = SerializerHelper.DeserializeObject<AdHttpRequestDeviceInfoTrack>(result);
+                AdHttpRequestDeviceInfoTrack deviceInfoTrack = SerializerHelper.DeserializeObject<AdHttpRequestDeviceInfoTrack>(result);
 
-                if (_deviceInfo != null)
+                if (deviceInfoTrack != null)
                 {
                     deviceInfo = new DeviceBaseInfo();
-                    deviceInfo.androidVersion = _deviceInfo.androidVersion;
-                    deviceInfo.deviceBrand = _deviceInfo.deviceBrand;
-                    deviceInfo.deviceModel = _deviceInfo.deviceModel;
-                    deviceInfo.deviceName = _deviceInfo.deviceName;
-                    deviceInfo.screenSize = _deviceInfo.screenSize;
-                    deviceInfo.deviceName = _deviceInfo.deviceName;
+                    deviceInfo.androidVersion = deviceInfoTrack.androidVersion;
+                    deviceInfo.deviceBrand = deviceInfoTrack.deviceBrand;
+                    deviceInfo.deviceModel = deviceInfoTrack.deviceModel;
+                    deviceInfo.deviceName = deviceInfoTrack.deviceName;
+                    deviceInfo.screenSize = deviceInfoTrack.screenSize;
                     // The serial number is stored as the phone number; serviceId was copied into
                     // it earlier.
                     deviceInfo.phoneNumber = track.SerialNumber;
 
-                    track.DeviceName = _deviceInfo.deviceName;
+                    track.DeviceName = deviceInfoTrack.deviceName;
 
-                    storageModel = _deviceInfo.storageDataList;
+                    storageModel = deviceInfoTrack.storageDataList;
                 }
                 else
                 {
