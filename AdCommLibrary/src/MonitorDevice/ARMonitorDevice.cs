@@ -55,7 +55,7 @@ namespace AdCommLibrary.MonitorDevice
         public event ARAppStatusHandler ARAppStatusEvent;
 
         private ARDeviceMonitor _deviceMonitor = null;
-        private readonly object lockdevice = new object();
+        private readonly object lockDevice = new object();
         private readonly object lockConnecting = new object();
         private readonly object lockDisConnect = new object();
         private bool isConnected = false;
@@ -94,8 +94,7 @@ namespace AdCommLibrary.MonitorDevice
             _deviceMonitor.OpenUsbMTPModelEvent += deviceMonitor_OpenUsbMTPModelEvent;
             _deviceMonitor.DeviceConnectErrorEvent += deviceMonitor_DeviceConnectErrorEvent;
             _deviceMonitor.NormalConnectErrorEvent += deviceMonitor_NormalConnectErrorEvent;
-            int result = _deviceMonitor.RegisterUsbMonitor();
-            return result;
+            return _deviceMonitor.RegisterUsbMonitor();
         }
 
         /// <summary>
@@ -329,8 +328,8 @@ namespace AdCommLibrary.MonitorDevice
                                 AndroidHttpWifiResponseTrack androidHttpResultTrack = SerializerHelper.DeserializeObject<AndroidHttpWifiResponseTrack>(response.ResponseBody);
                                 if (androidHttpResultTrack != null && androidHttpResultTrack.token != null)
                                 {
-                                    int websoketLocalPort = SocketFactory.getInstence().GetWebSocket(usbDevice.SerialNumber);
-                                    string websocketUrlStr = string.Format("127.0.0.1:{0}", websoketLocalPort);
+                                    int websocketLocalPort = SocketFactory.getInstence().GetWebSocket(usbDevice.SerialNumber);
+                                    string websocketUrlStr = string.Format("127.0.0.1:{0}", websocketLocalPort);
                                     deviceObject.ServiceId = androidHttpResultTrack.serviceId;
                                     // Only the serviceId decides a duplicate: another record
                                     // with it refuses the device, whatever its connect type.
@@ -392,16 +391,16 @@ namespace AdCommLibrary.MonitorDevice
             // MISMATCHED. -1 means an unknown type, reported as NOTSUPPORTDEVICE.
             if (_supportEnum != SupportDeviceEnum.ALL)
             {
-                string VPIDstr = DEVICEPVID.Instence().GetDeviceTypeName(vpid);
-                if (_supportEnum.ToString() == VPIDstr)
+                string deviceTypeName = DEVICEPVID.Instence().GetDeviceTypeName(vpid);
+                if (_supportEnum.ToString() == deviceTypeName)
                 {
                     compatibleResult = 0;
                 }
                 else
                 {
-                    foreach (SupportDeviceEnum supportDeviceTmp in System.Enum.GetValues(typeof(SupportDeviceEnum)))
+                    foreach (SupportDeviceEnum supportDevice in System.Enum.GetValues(typeof(SupportDeviceEnum)))
                     {
-                        if (supportDeviceTmp != SupportDeviceEnum.ALL && supportDeviceTmp.ToString() == VPIDstr)
+                        if (supportDevice != SupportDeviceEnum.ALL && supportDevice.ToString() == deviceTypeName)
                         {
                             compatibleResult = -2;
                             break;
@@ -423,7 +422,7 @@ namespace AdCommLibrary.MonitorDevice
                 }
                 try
                 {
-                    lock (lockdevice)
+                    lock (lockDevice)
                     {
                         isConnected = true;
                         // isConnected was set just above, so the check on it always passes here. Only
@@ -591,22 +590,22 @@ namespace AdCommLibrary.MonitorDevice
         /// "USB\VID_1234&amp;PID_5678" gives "VID_1234". When nothing matches it returns the input
         /// unchanged, and it returns null for null or empty input.
         /// </summary>
-        private string GetVPIDValue(string USBVPID)
+        private string GetVPIDValue(string usbVpid)
         {
-            if (string.IsNullOrEmpty(USBVPID))
+            if (string.IsNullOrEmpty(usbVpid))
             {
                 return null;
             }
             Regex reg = new Regex("VID_[0-9|A-F]{4}");
             string matchValue = "";
-            Match match = reg.Match(USBVPID);
+            Match match = reg.Match(usbVpid);
             if (match.Success)
             {
                 matchValue = match.Value;
             }
             else
             {
-                matchValue = USBVPID;
+                matchValue = usbVpid;
             }
             return matchValue;
         }
@@ -807,8 +806,8 @@ namespace AdCommLibrary.MonitorDevice
                                 LogMessager.Write("WIFI 1 Connected" + response.ResponseCode, LogMessager.LogMessageType.Info);
                             }
 
-                            int websoketLocalPort = SocketFactory.getInstence().GetWebSocket(usbDevice.SerialNumber);
-                            string websocketUrlStr = string.Format("127.0.0.1:{0}", websoketLocalPort);
+                            int websocketLocalPort = SocketFactory.getInstence().GetWebSocket(usbDevice.SerialNumber);
+                            string websocketUrlStr = string.Format("127.0.0.1:{0}", websocketLocalPort);
                             serviceManager.deviceObject.ServiceId = androidHttpResultTrack.serviceId;
                             AdWebSocketClient adWebSocketClient = new AdWebSocketClient(websocketUrlStr, serviceManager.deviceObject, ConnectStateActionHandler, DeviceConnectEnum.USB);
                             if (adWebSocketClient.Start())
@@ -855,8 +854,8 @@ namespace AdCommLibrary.MonitorDevice
                                             LogMessager.Write("WIFI 2 Connected" + response.ResponseCode, LogMessager.LogMessageType.Info);
                                         }
 
-                                        int websoketLocalPort = SocketFactory.getInstence().GetWebSocket(usbDevice.SerialNumber);
-                                        string websocketUrlStr = string.Format("127.0.0.1:{0}", websoketLocalPort);
+                                        int websocketLocalPort = SocketFactory.getInstence().GetWebSocket(usbDevice.SerialNumber);
+                                        string websocketUrlStr = string.Format("127.0.0.1:{0}", websocketLocalPort);
                                         serviceManager.deviceObject.ServiceId = androidHttpResultTrack.serviceId;
                                         AdWebSocketClient adWebSocketClient = new AdWebSocketClient(websocketUrlStr, serviceManager.deviceObject, ConnectStateActionHandler, DeviceConnectEnum.USB);
                                         if (adWebSocketClient.Start())

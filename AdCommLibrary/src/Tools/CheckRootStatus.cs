@@ -22,7 +22,7 @@ namespace AdCommLibrary.Tools
         private static readonly Regex SafeSerial = new Regex(@"^[A-Za-z0-9._:\-]+$");
         private static readonly Regex SafePath = new Regex(@"^[A-Za-z0-9._/\-]+$");
 
-        private Process progress = null;
+        private Process process = null;
         private string _rootName = "";
         public string RootName
         {
@@ -57,24 +57,24 @@ namespace AdCommLibrary.Tools
             }
             if (!String.IsNullOrEmpty(e.Data))
             {
-                string linestr = e.Data;
+                string line = e.Data;
                 // A match needs an exact space-separated token, so "su" matches but "sudo" or
                 // "su.bak" do not.
-                string[] lineArray = linestr.Split(' ');
-                foreach (var item3 in lineArray)
+                string[] lineArray = line.Split(' ');
+                foreach (var token in lineArray)
                 {
-                    foreach (var line2 in ROOTNAME)
+                    foreach (var rootName in ROOTNAME)
                     {
-                        if (line2.Equals(item3))
+                        if (rootName.Equals(token))
                         {
                             IsRoot = true;
-                            RootName = item3;
+                            RootName = token;
 
-                            if (progress != null)
+                            if (process != null)
                             {
                                 // Ends cmd.exe, which is what lets WaitForExit in SyncCmdExcute
                                 // return.
-                                progress.StandardInput.WriteLine("exit");
+                                process.StandardInput.WriteLine("exit");
                             }
                             return;
                         }
@@ -82,11 +82,11 @@ namespace AdCommLibrary.Tools
                 }
                 // The marker also appears in the echoed command line, which contains "shell"; only
                 // the echo's own output line finishes the run.
-                if (linestr.Contains("ADB_TASK_FINISHED") && !linestr.Contains("shell"))
+                if (line.Contains("ADB_TASK_FINISHED") && !line.Contains("shell"))
                 {
-                    if (progress != null)
+                    if (process != null)
                     {
-                        progress.StandardInput.WriteLine("exit");
+                        process.StandardInput.WriteLine("exit");
                     }
                 }
             }
@@ -147,7 +147,7 @@ namespace AdCommLibrary.Tools
 
         private void SyncCmdExcute(string paramsStr)
         {
-            progress = new Process()
+            process = new Process()
             {
                 StartInfo =
                 {
@@ -157,17 +157,17 @@ namespace AdCommLibrary.Tools
                     RedirectStandardError = true
                 }
             };
-            progress.OutputDataReceived += process_OutputDataReceived;
-            progress.StartInfo.RedirectStandardInput = true;
-            progress.StartInfo.RedirectStandardOutput = true;
-            progress.Start();
+            process.OutputDataReceived += process_OutputDataReceived;
+            process.StartInfo.RedirectStandardInput = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.Start();
             // The command goes to cmd.exe's input rather than its arguments, so the shell keeps
             // running until "exit" is written.
-            progress.StandardInput.WriteLine(paramsStr);
-            progress.BeginOutputReadLine();
+            process.StandardInput.WriteLine(paramsStr);
+            process.BeginOutputReadLine();
             // Blocks until "exit" is sent by the output handler.
-            progress.WaitForExit();
-            progress.Close();
+            process.WaitForExit();
+            process.Close();
         }
     }
 }

@@ -17,7 +17,7 @@ namespace AdCommLibrary.Tools
         public void InitMediaInfo()
         {
             MI = new MediaTypeDll();
-            string m_Info_Version = MI.Option("Info_Version", "");
+            MI.Option("Info_Version", "");
             MI.Option("Info_Parameters");
             MI.Option("Info_Codecs");
         }

@@ -180,7 +180,7 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
         /// </summary>
         /// <param name="serialNumber">手机的序列号</param>
         /// <returns>socket</returns>
-        private Socket GetConnectionFromAreadyConnections(string serialNumber)
+        private Socket GetConnectionFromAlreadyConnections(string serialNumber)
         {
             // A free pooled socket of this device in its current connect mode is handed out and
             // marked in use; the caller holds syncLock.
@@ -229,7 +229,7 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                             // BirthTime and Now are both in ticks of 100 ns, so 9000000000 ticks
                             // is 900 seconds, which means an entry counts as expired 15 minutes
                             // after it was inserted.
-                            bool isOutTimeMaxTime = (System.DateTime.Now.Ticks - itemValueList[i].BirthTime) > 9000000000 ? true : false;
+                            bool isOutTimeMaxTime = (DateTime.Now.Ticks - itemValueList[i].BirthTime) > 9000000000;
 
                             bool isRemoveItemValue = false;
                             Socket needRemoveSocket = null;
@@ -432,14 +432,14 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
         /// 通过WiFi创建一个新的Socket
         /// </summary>
         /// <param name="serialNumber">手机的序列号</param>
-        /// <param name="IPAddress">IP地址</param>
+        /// <param name="ipAddress">IP地址</param>
         /// <returns>Socket</returns>
-        private Socket CreateWifiSocket(string serialNumber, string IPAddress)
+        private Socket CreateWifiSocket(string serialNumber, string ipAddress)
         {
             Socket client = null;
             lock (syncLock)
             {
-                client = GetConnectionFromAreadyConnections(serialNumber);
+                client = GetConnectionFromAlreadyConnections(serialNumber);
                 if (null != client)
                 {
                     LogMessager.WriteInfo("Get from aready connections, Point:" + client.RemoteEndPoint.ToString());
@@ -447,8 +447,8 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                     // not mixed with stale data.
                     if (client.Available > 0)
                     {
-                        byte[] UnReadData = new byte[client.Available];
-                        client.Receive(UnReadData);
+                        byte[] unreadData = new byte[client.Available];
+                        client.Receive(unreadData);
                     }
 
                     if (client != null)
@@ -462,12 +462,12 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
 
                 // Wi-Fi tries androidPort first and then androidPort + 1 on the same address.
                 // There is no adb forward on this path.
-                client = CreateSocketConnect(androidPort, IPAddress);
+                client = CreateSocketConnect(androidPort, ipAddress);
                 if (client == null)
                 {
                     int port = androidPort + 1;
 
-                    client = CreateSocketConnect(port, IPAddress);
+                    client = CreateSocketConnect(port, ipAddress);
                 }
 
                 if (client != null && client.Connected)
@@ -516,13 +516,13 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
             Socket client = null;
             lock (syncLock)
             {
-                client = GetConnectionFromAreadyConnections(serialNumber);
+                client = GetConnectionFromAlreadyConnections(serialNumber);
                 if (null != client)
                 {
                     if (client.Available > 0)
                     {
-                        byte[] UnReadData = new byte[client.Available];
-                        client.Receive(UnReadData);
+                        byte[] unreadData = new byte[client.Available];
+                        client.Receive(unreadData);
                     }
 
                     if (CheckSocketIsAllow(client))
@@ -605,11 +605,11 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
                     string epInfo = endPoint.ToString();
                     if (!string.IsNullOrEmpty(epInfo))
                     {
-                        string[] epArrray = epInfo.Split(':');
-                        if (epArrray.Length > 1)
+                        string[] epArray = epInfo.Split(':');
+                        if (epArray.Length > 1)
                         {
                             int port = 0;
-                            int.TryParse(epArrray[1], out port);
+                            int.TryParse(epArray[1], out port);
                             PortTable.Instance.Release(port);
 
                             ShellCmd cmd = new ShellCmd();
@@ -690,7 +690,7 @@ namespace AdCommLibrary.AndroidSocket.MutilConnect
             }
         }
 
-        #region MyRegion
+        #region Connect mode
         /// <summary>
         /// 设置连接模式
         /// </summary>
