@@ -19,11 +19,11 @@ namespace BackEnd.Tests
     /// Apps, music, videos, ringtones, books and files on the paired phone.
     /// </summary>
     [Collection("Phone")]
-    public class FileJobsTests
+    public class PhoneFileTests
     {
         private readonly PhoneFixture _phone;
 
-        public FileJobsTests(PhoneFixture phone)
+        public PhoneFileTests(PhoneFixture phone)
         {
             _phone = phone;
         }

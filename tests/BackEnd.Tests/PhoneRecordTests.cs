@@ -18,11 +18,11 @@ namespace BackEnd.Tests
     /// Contacts, call log, calendar and messages on the paired phone.
     /// </summary>
     [Collection("Phone")]
-    public class RecordJobsTests
+    public class PhoneRecordTests
     {
         private readonly PhoneFixture _phone;
 
-        public RecordJobsTests(PhoneFixture phone)
+        public PhoneRecordTests(PhoneFixture phone)
         {
             _phone = phone;
         }
