@@ -192,7 +192,6 @@ namespace AdHttpCommLibrary.Communicate.SMS
                     {
                         OnSingleTransferSuccessEvent(false, 0, 0);
                         ResultDataManager.getInstence().AddFailedToCollection(thread.threadsname, result);
-                        continue;
                     }
                 }
             }
