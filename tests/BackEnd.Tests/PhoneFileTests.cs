@@ -168,8 +168,8 @@ namespace BackEnd.Tests
         [Fact]
         public void SkipStopsAnExportAndPauseHoldsAWorkerUntilStarted()
         {
-            _phone.PhoneFile("Skip/one.txt", "1");
-            _phone.PhoneFile("Skip/two.txt", "2");
+            _phone.PhoneFile("Skip/one.bin", "1");
+            _phone.PhoneFile("Skip/two.bin", "2");
             HttpDocument files = new HttpDocument(_phone.Device.IPAddressPort);
             List<HttpDocumentModel> listed = files.QueryList<HttpDocumentRoot>("/Skip", 0, 100).list;
             List<string> items = new List<string>();
@@ -177,8 +177,8 @@ namespace BackEnd.Tests
 
             files.Export(Export("skip"), listed);
 
-            Assert.Equal(new[] { "one.txt" }, items);
-            Assert.False(File.Exists(Path.Combine(Export("skip"), "two.txt")));
+            Assert.Equal(new[] { "one.bin" }, items);
+            Assert.False(File.Exists(Path.Combine(Export("skip"), "two.bin")));
 
             HttpDocument paused = new HttpDocument(_phone.Device.IPAddressPort);
             paused.PauseCommand();
